@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using Melmedex.Core.DataModel;
+using Melmedex.ExternalLoad.Core.DataModel;
+
+namespace Melmedex.ExternalLoad.GUI
+{
+    #region StorageStructure class
+
+    /// <summary>
+    /// This format can take part in a master setup. Only Title and FormatType stay visible on
+    /// non-master files when a master exists.
+    /// </summary>
+    public class AXDTFormat : FileFormatType
+    {
+        #region constructer
+
+        public AXDTFormat(object fileDataProperty, bool master, bool masterSelected) 
+            : base(fileDataProperty, master, masterSelected)
+        { }
+
+        #endregion
+
+        protected override Dictionary<FilePropertiesModel.FilePropertyRow, PropertyBehavior> GenerateFilePropertyRowsForType()
+        {
+            return new Dictionary<FilePropertiesModel.FilePropertyRow, PropertyBehavior>
+                   {
+{FilePropertiesModel.FilePropertyRow.Title, new PropertyBehavior(true)},
+{FilePropertiesModel.FilePropertyRow.Dimension, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.FormatType, new PropertyBehavior(true)},
+{FilePropertiesModel.FilePropertyRow.ScaleX, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.ScaleY, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.ScaleZ, new PropertyBehavior(false, 0, "Dimensions", DimensionsType._3D)},
+{FilePropertiesModel.FilePropertyRow.OriginX, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.OriginY, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.OriginZ, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.ThetaXy, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.ThetaYz, new PropertyBehavior()},
+{FilePropertiesModel.FilePropertyRow.ThetaZx, new PropertyBehavior()},
+
+                   };
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using Melmedex.Core.Commands;
+using Melmedex.Core.DataModel;
+using Melmedex.ExternalLoad.Core.Commands;
+using Melmedex.UI;
+
+namespace Melmedex.ExternalLoad.GUI.DynamicGuiOperations
+{
+    /// <summary>
+    /// Sets one data type on every selected column row, one command per row, waiting for each to
+    /// finish before the next starts.
+    /// </summary>
+    internal class SetDataTypeOperation : DynamicGuiOperation
+    {
+        #region Fields
+
+        private readonly List<DataSpecificationModel.RowHelper> selectedItems;
+        private readonly string dataType;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// The unitType argument is stored as the data type, so callers pass the type name here,
+        /// not a unit.
+        /// </summary>
+        public SetDataTypeOperation(List<DataSpecificationModel.RowHelper> selectedItems, string unitType)
+        {
+            this.selectedItems = selectedItems;
+            dataType = unitType;
+        }
+
+        public override void Invoke(GuiOperationContext context)
+        {
+            // An empty selection runs no commands at all; each row uses its own file data property
+            // together with its column.
+            foreach (var row in selectedItems)
+            {
+                SetColumnDataType.InvokeAndWait(CurrentContext.AsCommandContext, row.FileDataProperty, row.ColumnData, dataType);
+            }
+        }
+
+
+        #endregion
+    }
+}
