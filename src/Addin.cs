@@ -1372,7 +1372,7 @@ namespace Melmedex.ExternalLoad.GUI
                 return;
             }
 
-            if (!GuiFilters.IsExternalLoadSetupSelected(eventInformation.View))
+            if (!GUIFilters.IsExternalLoadSetupSelected(eventInformation.View))
             {
                 return;
             }

@@ -331,7 +331,7 @@ namespace Melmedex.ExternalLoad.GUI
 				return;
 			}
 
-			if (GuiFilters.IsExternalLoadSetupSelected(view) == false)
+			if (GUIFilters.IsExternalLoadSetupSelected(view) == false)
 			{
 				return;
 			}

@@ -427,7 +427,7 @@ namespace Melmedex.ExternalLoad.GUI
                 return;
             }
 
-            if (!GuiFilters.IsExternalLoadSetupSelected(workspaceView))
+            if (!GUIFilters.IsExternalLoadSetupSelected(workspaceView))
             {
                 return;
             }

@@ -990,7 +990,7 @@ namespace Melmedex.ExternalLoad.GUI
 					{
 						case FilesOutlineColumns.IdentifierColumn:
 							//identifiers must be unique throughout setup modules
-							DataReference externalLoadDataRef = GuiFilters.GetExternalLoadDataReference(ExternalLoadDataTypeName, CurrentContext.AsQueryContext, setupContainerReference);
+							DataReference externalLoadDataRef = GUIFilters.GetExternalLoadDataReference(ExternalLoadDataTypeName, CurrentContext.AsQueryContext, setupContainerReference);
 
 							if (Addin.HasFileIdentifier(externalLoadDataRef, value))
 							{
@@ -1033,7 +1033,7 @@ namespace Melmedex.ExternalLoad.GUI
 					return true;
 				case FilesOutlineColumns.IdentifierColumn:
 					//identifier must be unique throughout setup module
-					DataReference externalLoadDataReference = GuiFilters.GetExternalLoadDataReference(ExternalLoadDataTypeName, CurrentContext.AsQueryContext, setupContainerReference);
+					DataReference externalLoadDataReference = GUIFilters.GetExternalLoadDataReference(ExternalLoadDataTypeName, CurrentContext.AsQueryContext, setupContainerReference);
 
 					if (Addin.HasFileIdentifier(externalLoadDataReference, value))
 					{
@@ -1077,7 +1077,7 @@ namespace Melmedex.ExternalLoad.GUI
 		{
 			if (this.setupContainerReference != null)
 			{
-				DataReference externalLoadDataReference = GuiFilters.GetExternalLoadDataReference(ExternalLoadDataTypeName, CurrentContext.AsQueryContext, this.setupContainerReference);
+				DataReference externalLoadDataReference = GUIFilters.GetExternalLoadDataReference(ExternalLoadDataTypeName, CurrentContext.AsQueryContext, this.setupContainerReference);
 
 				if (externalLoadDataReference != null)
 				{

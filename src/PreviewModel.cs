@@ -403,7 +403,7 @@ namespace Melmedex.ExternalLoad.GUI
             }
 
             // filters, e.g. external load tree selection
-            if (!GuiFilters.IsExternalLoadSetupSelected(view))
+            if (!GUIFilters.IsExternalLoadSetupSelected(view))
             {
                 return;
             }

@@ -25,7 +25,7 @@ namespace Melmedex.ExternalLoad.GUI
         /// <param name="context"></param>
         public void Invoke(GuiOperationContext context)
         {
-            var dataContainer = GuiFilters.GetExternalLoadDataContainer(context.View);
+            var dataContainer = GUIFilters.GetExternalLoadDataContainer(context.View);
             // Blocks until the core scan command completes; the same static container lookup as
             // the visibility callback supplies the target.
             Melmedex.ExternalLoad.Core.Commands.ScanForFileChanges.InvokeAndWait(context.CommandContext,dataContainer);
@@ -43,7 +43,7 @@ namespace Melmedex.ExternalLoad.GUI
 
             // Both checks must pass: an external-load setup selected and the schematic view
             // active; otherwise the entry stays hidden from the false default set above.
-            var isValidContext = GuiFilters.IsExternalLoadSetupSelected(context.View) && GuiFilters.IsSchematicView(context.View);
+            var isValidContext = GUIFilters.IsExternalLoadSetupSelected(context.View) && GUIFilters.IsSchematicView(context.View);
 
             if (!isValidContext)
             {
@@ -54,7 +54,7 @@ namespace Melmedex.ExternalLoad.GUI
             var current_context = CurrentContext.AsQueryContext;
 
             // Get a data external load data container
-            var dataContainer = GuiFilters.GetExternalLoadDataContainer(context.View);
+            var dataContainer = GUIFilters.GetExternalLoadDataContainer(context.View);
             // With no data container there is no data reference to look up, so the entry stays
             // hidden.
             if (dataContainer == null)
@@ -62,7 +62,7 @@ namespace Melmedex.ExternalLoad.GUI
                 return;
             }
             // Get the data reference of the files
-            var dataReference = GuiFilters.GetExternalLoadDataReference("ExternalLoadData", current_context, dataContainer);
+            var dataReference = GUIFilters.GetExternalLoadDataReference("ExternalLoadData", current_context, dataContainer);
 
             if (dataReference == null)
             {

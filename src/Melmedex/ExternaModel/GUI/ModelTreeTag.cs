@@ -3,7 +3,6 @@ namespace Melmedex.ExternaModel.GUI
     using Melmedex.Core.DataModel;
     using Melmedex.ExternalLoad.GUI;
     using System;
-    using System.Windows.Forms;
 
     /// <summary>
     /// Every constructor sets Type, so all instances carry the same type string whichever overload

@@ -20,7 +20,7 @@ namespace Melmedex.ExternalModel.GUI
     using Melmedex.ExternalLoad.GUI.Common;
     using Melmedex.ExternalModel.Core;
     using Melmedex.ExternalModel.Core.Commands;
-    using Melmedex.ExternalModel.GUI.Helpers;
+    using Melmedex.ExternalLoad.GUI.Helpers;
     using Melmedex.ExternaModel.GUI;
     using Melmedex.UI;
     using Melmedex.UI.Toolkit;
