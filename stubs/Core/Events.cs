@@ -63,7 +63,10 @@ namespace Melmedex.Addins.Infrastructure.Events
         public const string DesignPointAboutToChangeName = "DesignPointAboutToChange";
         public const string DesignPointChangedName = "DesignPointChanged";
 
-        public static FrameworkEvents Instance { get; } = new FrameworkEvents();
+        public static FrameworkEvents Instance { get; private set; } = new FrameworkEvents();
+
+        /// <summary>Drops every handler (a new host session).</summary>
+        public static void Reset() { Instance = new FrameworkEvents(); }
 
         public event EventHandler<FrameworkEventArgs> EntitiesCreated;
         public event EventHandler<FrameworkEventArgs> EntityModified;

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using Melmedex.Core.Commands;
+using Melmedex.Core.DataModel;
+using Melmedex.Core.DataModel.ProjectSystem;
+using Melmedex.ExternalModel.Core.DataModel;
+
+namespace Melmedex.ExternalModel.Core
+{
+    /// <summary>
+    /// Lookups shared by the External Model commands and GUI.
+    /// </summary>
+    public static class ExternalModelHelper
+    {
+        /// <summary>True when the file of an External Model file data comes from the repository.</summary>
+        public static bool IsFileDataFromRepository(DataReference fileData)
+        {
+            IQueryContext context = CurrentContext.AsQueryContext;
+            ExternalModelFileData data = context.Project.Bind<ExternalModelFileData>(fileData);
+            return data != null && IsRepositoryFile(context, data.File);
+        }
+
+        internal static DataReference GetExternalModelData(IQueryContext context, DataContainerReference setup) =>
+            context.Project.GetDataReferencesByType(setup, nameof(ExternalModelData)).FirstOrDefault();
+
+        internal static DataReference GetFileDataProperty(IQueryContext context, DataReference fileData) =>
+            context.Project.Bind<ExternalModelFileData>(fileData)?.FileDataProperty;
+
+        /// <summary>
+        /// The first "FileN" not used by a file or supporting file of the model.
+        /// </summary>
+        internal static string NewFileIdentifier(IQueryContext context, ExternalModelData model)
+        {
+            Project project = context.Project;
+            HashSet<string> used = new HashSet<string>();
+            foreach (DataReference fileData in model.FilesData)
+            {
+                ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(GetFileDataProperty(context, fileData));
+                if (property == null)
+                {
+                    continue;
+                }
+                used.Add(property.FileIdentifier);
+                used.UnionWith(property.SupportingFiles.Select(s => project.Bind<ExternalModelSupportFileData>(s)?.FileIdentifier));
+            }
+            int index = 1;
+            while (used.Contains("File" + index))
+            {
+                index++;
+            }
+            return "File" + index;
+        }
+
+        /// <summary>Registers a path with the host's file management; returns the file entity.</summary>
+        internal static DataReference RegisterFile(ICommandContext context, DataContainerReference container, string path)
+        {
+            return null; // host file API pending
+        }
+
+        private static bool IsRepositoryFile(IQueryContext context, DataReference file)
+        {
+            return false; // host file API pending
+        }
+    }
+}
