@@ -27,6 +27,7 @@ namespace Melmedex.ExternalLoad.GUI
 {FilePropertiesModel.FilePropertyRow.Title, new PropertyBehavior(true)},
 {FilePropertiesModel.FilePropertyRow.Dimension, new PropertyBehavior()},
 {FilePropertiesModel.FilePropertyRow.FormatType, new PropertyBehavior(true)},
+{FilePropertiesModel.FilePropertyRow.SectionName, new PropertyBehavior()},
 {FilePropertiesModel.FilePropertyRow.ScaleX, new PropertyBehavior()},
 {FilePropertiesModel.FilePropertyRow.ScaleY, new PropertyBehavior()},
 {FilePropertiesModel.FilePropertyRow.ScaleZ, new PropertyBehavior(false, 0, "Dimensions", DimensionsType._3D)},

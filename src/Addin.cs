@@ -162,7 +162,7 @@ namespace Melmedex.ExternalLoad.GUI
             //Create partial String eg. Schematic A
             string containerId = Addin.GetCellIdFromProjectSchematic(view, filesOutlineModel.SetupContainerReference);
             //Create Qualified part of the Title string eg: SetupContainer : gasket
-            string qualifiedSystemCaption = Addin.GetSystemCaption(CurrentContext.AsQueryContext, filesOutlineModel.SetupContainerReference, ModelSubLayout);
+            string qualifiedSystemCaption = Addin.GetSystemCaption(CurrentContext.AsQueryContext, filesOutlineModel.SetupContainerReference, filesOutlineModel.SetupContainerReference.Type);
 
             DataView filesOutlineView = workspace.GetView("Data", true) as DataView;
             if (filesOutlineView != null)

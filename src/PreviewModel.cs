@@ -324,7 +324,7 @@ namespace Melmedex.ExternalLoad.GUI
                 previewFileData = new PreviewFileDataForDelimited(columnCount, filePath, loadDataProp, ExternalLoadConstants.LinesToPreview);
 
             }
-            else if (formType == FormatType.OtherFormat)
+            else if (formType != FormatType.AXDT)
             {
                 return rows;
             }

@@ -21,10 +21,10 @@ namespace Melmedex.ExternalLoad.Common.DataModel
     public static class OutputFormatTypeLists
     {
         /// <summary>Trace formats: geometry traces that have no columns and no tabular preview.</summary>
-        public static readonly IReadOnlyList<FormatType> TraceFileDataTypes = new List<FormatType>
+        public static readonly IList<FormatType> TraceFileDataTypes = new List<FormatType>
         {
             FormatType.Tgz, FormatType.Brd, FormatType.Mcm, FormatType.Sip, FormatType.Anf,
             FormatType.Bool, FormatType.Cond, FormatType.Coord, FormatType.Surface
-        };
+        }.AsReadOnly();
     }
 }

@@ -3,8 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
+using Melmedex.Core.DataModel.Domain;
 using Melmedex.Core.DataModel.ProjectSystem;
+using Melmedex.ExternalLoad.Common;
 using Melmedex.ExternalModel.Core.DataModel;
+using Melmedex.ProjectSchematic.Commands;
+using Melmedex.ProjectSchematic.Data;
+using Melmedex.ProjectSchematic.Queries;
 
 namespace Melmedex.ExternalModel.Core.Commands
 {
@@ -20,10 +25,19 @@ namespace Melmedex.ExternalModel.Core.Commands
             DataReference modelRef = ExternalModelHelper.GetExternalModelData(context, setup);
             ExternalModelData model = project.Bind<ExternalModelData>(modelRef);
 
+            // The transformation starts in the project's units.
+            string length = Melmedex.ExternalLoad.Core.Addin.GetUnitForUnitSystem("Length", null);
+            string angle = Melmedex.ExternalLoad.Core.Addin.GetUnitForUnitSystem("Angle", null);
             DataReference propertyRef = project.Create(setup, new ExternalModelFileDataProperty
             {
                 FileIdentifier = ExternalModelHelper.NewFileIdentifier(context, model),
-                ApplicationSource = FEParserHelper.GetApplicationSource(path)
+                ApplicationSource = FEParserHelper.GetApplicationSource(path),
+                OriginXUnit = length,
+                OriginYUnit = length,
+                OriginZUnit = length,
+                ThetaXYUnit = angle,
+                ThetaYZUnit = angle,
+                ThetaZXUnit = angle
             });
             DataReference fileDataRef = project.Create(setup, new ExternalModelFileData
             {
@@ -33,6 +47,7 @@ namespace Melmedex.ExternalModel.Core.Commands
 
             model.FilesData.Add(fileDataRef);
             project.NotifyModified(modelRef, "FilesData");
+            SetState.InvokeAndWait(setup);
             return fileDataRef;
         }
     }
@@ -49,6 +64,7 @@ namespace Melmedex.ExternalModel.Core.Commands
             data.File = ExternalModelHelper.RegisterFile(context, fileData.Container, path);
             context.Project.NotifyModified(fileData, "File");
             SetApplicationSourceCommand.InvokeAndWait(context, data.FileDataProperty, FEParserHelper.GetApplicationSource(path));
+            SetState.InvokeAndWait(fileData.Container);
         }
     }
 
@@ -71,7 +87,7 @@ namespace Melmedex.ExternalModel.Core.Commands
         public static DataReference InvokeAndWait(ICommandContext context, DataContainerReference setup, DataReference fileData, DataReference repoFile)
         {
             Project project = context.Project;
-            DataReference propertyRef = ExternalModelHelper.GetFileDataProperty(context, fileData);
+            DataReference propertyRef = CommonHelper.GetFileDataProperty(fileData);
             ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(propertyRef);
             ExternalModelData model = project.Bind<ExternalModelData>(ExternalModelHelper.GetExternalModelData(context, setup));
 
@@ -82,6 +98,7 @@ namespace Melmedex.ExternalModel.Core.Commands
             });
             property.SupportingFiles.Add(supportRef);
             project.NotifyModified(propertyRef, "SupportingFiles");
+            SetState.InvokeAndWait(setup);
             return supportRef;
         }
     }
@@ -105,7 +122,7 @@ namespace Melmedex.ExternalModel.Core.Commands
         public static void InvokeAndWait(ICommandContext context, DataContainerReference setup, DataReference fileData, DataReference repoFile, string fileIdentifier)
         {
             Project project = context.Project;
-            DataReference propertyRef = ExternalModelHelper.GetFileDataProperty(context, fileData);
+            DataReference propertyRef = CommonHelper.GetFileDataProperty(fileData);
             ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(propertyRef);
             DataReference supportRef = property.SupportingFiles
                 .FirstOrDefault(s => project.Bind<ExternalModelSupportFileData>(s)?.FileIdentifier == fileIdentifier)
@@ -113,6 +130,7 @@ namespace Melmedex.ExternalModel.Core.Commands
             project.Bind<ExternalModelSupportFileData>(supportRef).File = repoFile;
             project.NotifyModified(supportRef, "File");
             project.NotifyModified(propertyRef, "SupportingFiles");
+            SetState.InvokeAndWait(setup);
         }
     }
 
@@ -149,6 +167,44 @@ namespace Melmedex.ExternalModel.Core.Commands
             if (notify)
             {
                 context.Project.NotifyModified(fileDataProperty, "UnitSystem");
+            }
+        }
+    }
+
+    /// <summary>
+    /// Checks an External Model setup's files and sets its component's state: Unfulfilled without files,
+    /// AttentionRequired when a file or supporting file is missing on disk, else UpToDate.
+    /// </summary>
+    public static class SetState
+    {
+        public static void InvokeAndWait(DataContainerReference setup)
+        {
+            ICommandContext context = CurrentContext.AsCommandContext;
+            Project project = context.Project;
+            DataReference component = GetMasterComponentForContainerQuery.InvokeAndWait(context, setup);
+            ExternalModelData model = project.Bind<ExternalModelData>(ExternalModelHelper.GetExternalModelData(context, setup));
+            if (component == null || model == null)
+            {
+                return;
+            }
+
+            ComponentState state = model.FilesData.Count == 0 ? ComponentState.Unfulfilled : ComponentState.UpToDate;
+            foreach (ExternalModelFileData fileData in model.FilesData.Select(f => project.Bind<ExternalModelFileData>(f)))
+            {
+                ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(fileData.FileDataProperty);
+                IEnumerable<DataReference> files = property.SupportingFiles
+                    .Select(s => project.Bind<ExternalModelSupportFileData>(s).File)
+                    .Prepend(fileData.File);
+                if (files.Any(f => !System.IO.File.Exists(project.Bind<FileEntity>(f)?.Location)))
+                {
+                    state = ComponentState.AttentionRequired;
+                }
+            }
+
+            // Only a change is written, since the outline calls this on every redraw of a missing file.
+            if (project.Bind<ComponentEntity>(component).State != state)
+            {
+                SetComponentStateCommand.InvokeAndWait(context, setup, state);
             }
         }
     }

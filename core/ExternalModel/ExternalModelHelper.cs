@@ -3,6 +3,9 @@ using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.ProjectSystem;
+using Melmedex.Core.FileManagement;
+using Melmedex.Core.FileManagement.Queries;
+using Melmedex.ExternalLoad.Common;
 using Melmedex.ExternalModel.Core.DataModel;
 
 namespace Melmedex.ExternalModel.Core
@@ -23,9 +26,6 @@ namespace Melmedex.ExternalModel.Core
         internal static DataReference GetExternalModelData(IQueryContext context, DataContainerReference setup) =>
             context.Project.GetDataReferencesByType(setup, nameof(ExternalModelData)).FirstOrDefault();
 
-        internal static DataReference GetFileDataProperty(IQueryContext context, DataReference fileData) =>
-            context.Project.Bind<ExternalModelFileData>(fileData)?.FileDataProperty;
-
         /// <summary>
         /// The first "FileN" not used by a file or supporting file of the model.
         /// </summary>
@@ -35,7 +35,7 @@ namespace Melmedex.ExternalModel.Core
             HashSet<string> used = new HashSet<string>();
             foreach (DataReference fileData in model.FilesData)
             {
-                ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(GetFileDataProperty(context, fileData));
+                ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(CommonHelper.GetFileDataProperty(fileData));
                 if (property == null)
                 {
                     continue;
@@ -52,14 +52,10 @@ namespace Melmedex.ExternalModel.Core
         }
 
         /// <summary>Registers a path with the host's file management; returns the file entity.</summary>
-        internal static DataReference RegisterFile(ICommandContext context, DataContainerReference container, string path)
-        {
-            return null; // host file API pending
-        }
+        internal static DataReference RegisterFile(ICommandContext context, DataContainerReference container, string path) =>
+            RegisterFileCommand.InvokeAndWait(context, container, path);
 
-        private static bool IsRepositoryFile(IQueryContext context, DataReference file)
-        {
-            return false; // host file API pending
-        }
+        private static bool IsRepositoryFile(IQueryContext context, DataReference file) =>
+            file != null && (bool)GetFileEntityPropertiesQuery.InvokeAndWait(context, file)[nameof(GetFileEntityPropertiesResult.IsRepositoryFile)];
     }
 }

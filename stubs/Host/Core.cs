@@ -14,9 +14,13 @@ namespace Melmedex.Core
     /// <summary>The host session's static state outside the project.</summary>
     public static class HostState
     {
-        /// <summary>Resets preferences, unit settings, translations, design points and paths for a new session.</summary>
+        /// <summary>
+        /// Starts a host session: resets preferences, unit settings, translations, design points and paths,
+        /// and makes every new workspace show the project schematic.
+        /// </summary>
         public static void Reset()
         {
+            UI.UIManager.BuiltInViews[ProjectSchematic.View.ProjectSchematicView.ViewName] = name => new ProjectSchematic.View.ProjectSchematicView(name);
             Preference.Preferences.Reset();
             Units.OptionsHelper.UseProjectUnit = false;
             Locale.TranslationFile.Reset();

@@ -191,7 +191,7 @@ namespace Melmedex.ProjectSchematic
             List<SystemEntity> systems = Schematic.All<SystemEntity>(context).ToList();
             int column = Schematic.All<ComponentEntity>(context).Select(c => c.Coordinate.Column + 1).DefaultIfEmpty(0).Max();
             DataContainerReference container = project.CreateContainer(containerType);
-            DataReference component = project.Create(schematic, new ComponentEntity { DataContainer = container, Coordinate = new Coordinate(column, 1) });
+            DataReference component = project.Create(schematic, new ComponentEntity { DataContainer = container, State = ComponentState.Unfulfilled, Coordinate = new Coordinate(column, 1) });
             string directory = systems.Count == 0 ? "SYS" : $"SYS-{systems.Count}";
             project.Create(schematic, new SystemEntity { DisplayText = displayName, UniqueSystemDirectoryName = directory, Components = new List<DataReference> { component } });
             NotifyCoordinateMapChanged();

@@ -4,12 +4,14 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Core.Events;
 using Melmedex.Core.Preference;
+using Melmedex.Core.Units;
 using Melmedex.Units.DataModel;
 using Melmedex.Units.Queries;
 
@@ -98,7 +100,8 @@ namespace Melmedex.Core.Units
             {
                 throw new ArgumentException($"Cannot convert '{fromUnit}' to '{toUnit}'");
             }
-            return (value + from.Offset) * from.Factor / to.Factor - to.Offset;
+            // Rounded to 15 significant digits so that exact conversions (100 C is 212 F) stay exact.
+            return double.Parse(((value + from.Offset) * from.Factor / to.Factor - to.Offset).ToString("G15", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
         }
 
         /// <summary>Raises a "Units" event with a topic to the UI's observers.</summary>

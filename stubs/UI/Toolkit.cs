@@ -119,20 +119,17 @@ namespace Melmedex.UI.Toolkit
         public GridViewButtonCell(RectangleF bounds) : base(bounds) { }
     }
 
-    /// <summary>The grid of a table view: cells are 100 x 20, the grid sits at a screen origin.</summary>
+    /// <summary>The grid of a table view: cells are 100 x 20; the grid is not scrolled and sits at the screen origin.</summary>
     public class GridView
     {
         public const float CellWidth = 100f;
         public const float CellHeight = 20f;
 
-        public Point ScreenOrigin { get; set; }
-
         public RectangleF GetCellBounds(int row, int column) => new RectangleF(column * CellWidth, row * CellHeight, CellWidth, CellHeight);
 
-        /// <summary>Grid coordinates to control coordinates (the grid is not scrolled).</summary>
         public PointF PointFromWorld(PointF point) => point;
 
-        public Point PointToGlobal(Point point) => new Point(point.X + ScreenOrigin.X, point.Y + ScreenOrigin.Y);
+        public Point PointToGlobal(Point point) => point;
     }
 
     public class Window

@@ -71,10 +71,8 @@ namespace Melmedex.UI.Views
         public static readonly Color ReadWriteCellColor = new Color("ReadWrite");
 
         private TableModel tableModel;
-        private List<Row> rows = new List<Row>();
         private List<Column> columns = new List<Column>();
-        private List<List<TableCellInfo>> cells = new List<List<TableCellInfo>>();
-        private List<int> depths = new List<int>();
+        private List<Line> lines = new List<Line>();
         private int sortColumn = -1;
         private bool sortDescending;
         private ContextMenu shownMenu;
@@ -113,10 +111,8 @@ namespace Melmedex.UI.Views
                 return;
             model.Views.Remove(this);
             tableModel = null;
-            rows = new List<Row>();
             columns = new List<Column>();
-            cells = new List<List<TableCellInfo>>();
-            depths = new List<int>();
+            lines = new List<Line>();
         }
 
         /// <summary>
@@ -151,42 +147,41 @@ namespace Melmedex.UI.Views
             List<Row> modelRows = tableModel.GetRows();
             columns = tableModel.GetColumns();
             TreeTableModel tree = tableModel as TreeTableModel;
-            List<(Row row, List<TableCellInfo> cells, int depth)> drawn = modelRows
-                .Select(row => (row, columns.Select(column => tableModel.GetCellData(row, column)).ToList(), tree?.GetDepth(row.Index) ?? 0))
-                .ToList();
-            if (sortColumn >= 0)
-                drawn = SortTopLevel(drawn);
-            rows = drawn.Select(d => d.row).ToList();
-            cells = drawn.Select(d => d.cells).ToList();
-            depths = drawn.Select(d => d.depth).ToList();
+            List<Line> drawn = modelRows.Select(row => new Line
+            {
+                Row = row,
+                Cells = columns.Select(column => tableModel.GetCellData(row, column)).ToList(),
+                Depth = tree?.GetDepth(row.Index) ?? 0
+            }).ToList();
+            lines = sortColumn >= 0 ? SortTopLevel(drawn) : drawn;
         }
 
         /// <summary>Sorts the top-level rows (children stay under their parent) by the model's Compare.</summary>
-        private List<(Row row, List<TableCellInfo> cells, int depth)> SortTopLevel(List<(Row row, List<TableCellInfo> cells, int depth)> drawn)
+        private List<Line> SortTopLevel(List<Line> drawn)
         {
-            List<List<(Row row, List<TableCellInfo> cells, int depth)>> groups = new List<List<(Row, List<TableCellInfo>, int)>>();
-            foreach (var line in drawn)
+            List<List<Line>> groups = new List<List<Line>>();
+            foreach (Line line in drawn)
             {
-                if (line.depth == 0 || groups.Count == 0)
-                    groups.Add(new List<(Row, List<TableCellInfo>, int)>());
+                if (line.Depth == 0 || groups.Count == 0)
+                    groups.Add(new List<Line>());
                 groups[groups.Count - 1].Add(line);
             }
             // The grid numbers rows from 1 (row 0 is its header).
-            List<(int index, List<(Row row, List<TableCellInfo> cells, int depth)> lines)> numbered = groups.Select((g, i) => (i + 1, g)).ToList();
-            Comparison<(int index, List<(Row row, List<TableCellInfo> cells, int depth)> lines)> compare = (a, b) =>
+            Comparison<int> compare = (a, b) =>
             {
-                int result = tableModel.CompareRows(a.index, b.index, columns[sortColumn].Index, a.lines[0].cells[sortColumn]?.DisplayText, b.lines[0].cells[sortColumn]?.DisplayText);
+                int result = tableModel.CompareRows(a + 1, b + 1, columns[sortColumn].Index,
+                    groups[a][0].Cells[sortColumn]?.DisplayText, groups[b][0].Cells[sortColumn]?.DisplayText);
                 return sortDescending ? -result : result;
             };
-            return numbered.OrderBy(n => n, Comparer<(int, List<(Row, List<TableCellInfo>, int)>)>.Create(compare)).SelectMany(n => n.lines).ToList();
+            return Enumerable.Range(0, groups.Count).OrderBy(i => i, Comparer<int>.Create(compare)).SelectMany(i => groups[i]).ToList();
         }
 
         public object GetGridCellByModelCoord(int row, int column)
         {
-            int position = rows.FindIndex(r => r.Index == row);
+            int position = lines.FindIndex(l => l.Row.Index == row);
             int gridColumn = columns.FindIndex(c => c.Index == column);
             RectangleF bounds = GridView.GetCellBounds(position, gridColumn);
-            return cells[position][gridColumn]?.ShowEditButton == true ? new GridViewButtonCell(bounds) : new GridViewCell(bounds);
+            return lines[position].Cells[gridColumn]?.ShowEditButton == true ? new GridViewButtonCell(bounds) : new GridViewCell(bounds);
         }
 
         /// <summary>Shows a named menu (e.g. "EditButton") built from the operations registered for it.</summary>
@@ -197,7 +192,7 @@ namespace Melmedex.UI.Views
 
         private int GridColumn(int column) => tableModel is TreeTableModel ? column + 1 : column;
 
-        private TableCellInfo CellAt(int row, int column) => cells[row][GridColumn(column)];
+        private TableCellInfo CellAt(int row, int column) => lines[row].Cells[GridColumn(column)];
 
         /// <summary>Selects whole rows: a tree row gives its node's tag, another row its cells' tags.</summary>
         public void SelectRows(params int[] rowIndexes)
@@ -206,9 +201,9 @@ namespace Melmedex.UI.Views
             foreach (int row in rowIndexes)
             {
                 if (tableModel is TreeTableModel)
-                    items.Add(cells[row][0].Tag);
+                    items.Add(lines[row].Cells[0].Tag);
                 else
-                    items.AddRange(cells[row].Select(c => c?.Tag));
+                    items.AddRange(lines[row].Cells.Select(c => c?.Tag));
             }
             SetSelection(items.Where(i => i != null));
         }
@@ -221,7 +216,8 @@ namespace Melmedex.UI.Views
 
         /// <summary>
         /// Types a value into a cell, as the grid would: the model's SetCellValue (SetCellData for a tree
-        /// model) gets it; an option cell takes an option or its label. Read-only cells refuse it.
+        /// model) gets it; an option cell takes an option or its label. Read-only cells refuse it. The
+        /// grid is drawn again afterwards, also when the model throws.
         /// </summary>
         public bool SetCell(int row, int col, string value)
         {
@@ -234,9 +230,15 @@ namespace Melmedex.UI.Views
                 if (label >= 0)
                     value = options.Options[label];
             }
-            bool result = tableModel.SetCellValue(rows[row], columns[GridColumn(col)], value);
-            Redraw();
-            return result;
+            try
+            {
+                return tableModel.SetCellValue(lines[row].Row, columns[GridColumn(col)], value);
+            }
+            finally
+            {
+                if (tableModel != null)
+                    Redraw();
+            }
         }
 
         /// <summary>Clicks a cell's edit button; returns the menu the model opened, if any.</summary>
@@ -246,7 +248,7 @@ namespace Melmedex.UI.Views
             if (cell == null || !cell.ShowEditButton)
                 throw new InvalidOperationException($"The cell {row}:{col} of {Name} has no edit button");
             shownMenu = null;
-            tableModel.OnEditButtonClick(rows[row], columns[GridColumn(col)], cell.EditText);
+            tableModel.OnEditButtonClick(lines[row].Row, columns[GridColumn(col)], cell.EditText);
             return shownMenu;
         }
 
@@ -268,7 +270,7 @@ namespace Melmedex.UI.Views
 
         /// <summary>
         /// The view as text: its title and label, then one line per row. Cell marks: '*' read-only,
-        /// "(underdefined: tooltip)", "(red)" text, "[...]" edit button.
+        /// "(underdefined)" (the row ends with "! tooltip"), "(red)" text, "[...]" edit button.
         /// </summary>
         public string Render()
         {
@@ -277,14 +279,24 @@ namespace Melmedex.UI.Views
             if (tableModel is TreeTableModel tree)
                 text.AppendLine("    " + string.Join(" | ", new[] { tree.TreeColumnTitle.DisplayText }.Concat(tree.ColumnLabels)));
             string group = null;
-            for (int i = 0; i < rows.Count; i++)
+            for (int i = 0; i < lines.Count; i++)
             {
-                if (ProcessGroups && PropertyGroups.GroupOf(cells[i]) is string rowGroup && rowGroup != group)
+                if (ProcessGroups && PropertyGroups.GroupOf(lines[i].Cells) is string rowGroup && rowGroup != group)
                     text.AppendLine($"  [{group = rowGroup}]");
-                text.Append($"  {i}: ").Append(new string(' ', 2 * depths[i]));
-                text.AppendLine(string.Join(" | ", cells[i].Select(Format)));
+                text.Append($"  {i}: ").Append(new string(' ', 2 * lines[i].Depth));
+                text.Append(string.Join(" | ", lines[i].Cells.Select(Format)));
+                foreach (string toolTip in lines[i].Cells.Where(c => c?.BackColor == UnderdefinedColor && !string.IsNullOrEmpty(c.ToolTipText)).Select(c => c.ToolTipText).Distinct())
+                    text.Append("  ! ").Append(toolTip);
+                text.AppendLine();
             }
             return text.ToString();
+        }
+
+        private sealed class Line
+        {
+            public Row Row;
+            public List<TableCellInfo> Cells;
+            public int Depth;
         }
 
         private static string Format(TableCellInfo cell)
@@ -301,7 +313,7 @@ namespace Melmedex.UI.Views
             if (cell.IsReadOnly)
                 text += "*";
             if (cell.BackColor == UnderdefinedColor)
-                text += $" (underdefined: {cell.ToolTipText})";
+                text += " (underdefined)";
             if (cell.ForeColor == Palette.Red)
                 text += " (red)";
             if (cell.ShowEditButton)

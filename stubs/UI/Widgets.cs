@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Melmedex.Core.Events;
 using Melmedex.UI.Views;
-using Melmedex.UI.Workspaces;
 
 namespace Melmedex.UI.Widgets
 {

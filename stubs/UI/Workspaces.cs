@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melmedex.Core.Events;
-using Melmedex.UI.Application;
 using Melmedex.UI.Views;
 
 namespace Melmedex.UI.Workspaces
@@ -113,6 +112,32 @@ namespace Melmedex.UI.Workspaces
         public static void RemoveCustomDataFromCurrentWorkspace<T>() => UIManager.Instance.GetActiveWorkspace().RemoveCustomData<T>();
     }
 
+    /// <summary>Raised when the workspace's layout changes ("LayoutChanged").</summary>
+    public class ActiveLayoutChangedEvent : StandardDataEvent
+    {
+        public ActiveLayoutChangedEvent(Workspace workspace, string newLayout) : base("LayoutChanged", "Workspace")
+        {
+            ActiveWorkspace = workspace;
+            NewLayout = newLayout;
+        }
+
+        public Workspace ActiveWorkspace { get; }
+        public string NewLayout { get; }
+    }
+
+    /// <summary>Raised when another tab becomes current ("TabContextChanged").</summary>
+    public class ActiveTabContextChangedEvent : StandardDataEvent
+    {
+        public ActiveTabContextChangedEvent(TabContext current, View view) : base("TabContextChanged", "Workspace")
+        {
+            Current = current;
+            View = view;
+        }
+
+        public TabContext Current { get; }
+        public View View { get; }
+    }
+
     /// <summary>A tab of a workspace: what it shows (Source, Owner) on which workpage.</summary>
     public partial class TabContext
     {
@@ -146,30 +171,9 @@ namespace Melmedex.UI.Workspaces
 
 namespace Melmedex.UI.Application
 {
-    /// <summary>Raised when the workspace's layout changes ("LayoutChanged").</summary>
-    public class ActiveLayoutChangedEvent : StandardDataEvent
+    /// <summary>Keeps the namespace the addin imports; nothing of it is used.</summary>
+    internal static class ApplicationNamespace
     {
-        public ActiveLayoutChangedEvent(Workspaces.Workspace workspace, string newLayout) : base("LayoutChanged", "Workspace")
-        {
-            ActiveWorkspace = workspace;
-            NewLayout = newLayout;
-        }
-
-        public Workspaces.Workspace ActiveWorkspace { get; }
-        public string NewLayout { get; }
-    }
-
-    /// <summary>Raised when another tab becomes current ("TabContextChanged").</summary>
-    public class ActiveTabContextChangedEvent : StandardDataEvent
-    {
-        public ActiveTabContextChangedEvent(Workspaces.TabContext current, View view) : base("TabContextChanged", "Workspace")
-        {
-            Current = current;
-            View = view;
-        }
-
-        public Workspaces.TabContext Current { get; }
-        public View View { get; }
     }
 }
 
