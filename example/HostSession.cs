@@ -187,9 +187,14 @@ namespace Melmedex.ExternalLoad.Example
             }
         }
 
-        /// <summary>Rows "0,2", or cells "1:0-1:4" (row:col ranges, inclusive).</summary>
+        /// <summary>Rows "0,2", or cells "1:0-1:4" (row:col ranges, inclusive); a cell letter on the schematic.</summary>
         private static void Select(View view, string spec)
         {
+            if (view is ProjectSchematicView schematic)
+            {
+                schematic.SelectCell(spec);
+                return;
+            }
             TableView table = view as TableView ?? throw new ArgumentException($"{view.Name} is not a table");
             if (!spec.Contains(':'))
             {

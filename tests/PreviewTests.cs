@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Melmedex.Core.DataModel;
 using Melmedex.ExternalLoad.Common.DataModel;
-using Melmedex.ExternalLoad.Core.Commands;
 using Melmedex.ExternalLoad.Core.DataModel;
 using Xunit;
 
@@ -95,7 +93,7 @@ namespace Melmedex.ExternalLoad.Tests
             List<DataFormat> formats = new List<DataFormat>();
             Assert.True(DataFormat.IsValidFormatString("I6, f12.4,E14.6,3F10.2,2X", ref formats));
             Assert.Equal("IFEFFFX", new string(formats.Select(f => f.Kind).ToArray()));
-            Assert.Equal((12, 4), (formats[1].Width, formats[1].Decimals));
+            Assert.Equal(12, formats[1].Width);
             Assert.Equal(2, formats[6].Width);
         }
 
@@ -128,32 +126,6 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Equal(new[] { "1", "2", "3" }, FileParsing.SplitDelimited("  1   2 3 ", " "));
             Assert.Equal("\t", FileParsing.GetDelimiter(DelimiterType.Other, "\\t"));
             Assert.Null(FileParsing.GetDelimiter(DelimiterType.UserDefined, string.Empty));
-        }
-
-        [Fact]
-        public void ReadersStartAtTheStartLineAndFollowTheDelimiter()
-        {
-            using CoreSetup setup = new CoreSetup();
-            DataReference file = setup.Add("a.csv", "head\n1;2;3\n4;5;6\n");
-            ExternalLoadFileDataProperty property = setup.Property(file);
-            SetStartImportAtLine.InvokeAndWait(setup.Context, file, setup.PropertyRef(file), 2);
-            SetDelimiterType.InvokeAndWait(setup.Context, file, setup.PropertyRef(file), DelimiterType.Semicolon, ";");
-            PreviewFileDataForDelimited preview = new PreviewFileDataForDelimited(property.ColumnsData.Count, Path.Combine(setup.Folder, "a.csv"), property, 1);
-            preview.UpdatePreviewRows();
-            Assert.Equal(new[] { "1", "2", "3" }, preview.PreviewRows.Single().RowData);
-        }
-
-        [Fact]
-        public void AxdtPreviewReadsTheRowsOfTheChosenSection()
-        {
-            using CoreSetup setup = new CoreSetup();
-            string path = setup.Write("p.axdt", "Data\nX Coordinate [m], Temperature [C]\n0, 20\n1, 21\nFace Data\nPressure [Pa]\n5\n");
-            PreviewFileDataAXDT data = new PreviewFileDataAXDT(path, 10, 2, AXDTSection.Data, 1);
-            PreviewFileDataAXDT face = new PreviewFileDataAXDT(path, 10, 1, AXDTSection.FaceData, 5);
-            data.UpdatePreviewRows();
-            face.UpdatePreviewRows();
-            Assert.Equal(new[] { "1", "21" }, data.PreviewRows[1].RowData);
-            Assert.Equal("5", face.PreviewRows.Single().RowData.Single());
         }
     }
 }

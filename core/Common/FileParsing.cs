@@ -15,16 +15,14 @@ namespace Melmedex.ExternalLoad.Common.DataModel
     {
         private static readonly Regex Descriptor = new Regex(@"^(?:(\d*)([IFE])(\d+)(?:\.(\d+))?|(\d+)X)$", RegexOptions.IgnoreCase);
 
-        public DataFormat(char kind, int width, int decimals)
+        public DataFormat(char kind, int width)
         {
             Kind = kind;
             Width = width;
-            Decimals = decimals;
         }
 
         public char Kind { get; }
         public int Width { get; }
-        public int Decimals { get; }
 
         /// <summary>True for a field that is skipped rather than read.</summary>
         public bool IsSkip => Kind == 'X';
@@ -54,7 +52,7 @@ namespace Melmedex.ExternalLoad.Common.DataModel
                     {
                         return false;
                     }
-                    fields.Add(new DataFormat('X', skip, 0));
+                    fields.Add(new DataFormat('X', skip));
                     continue;
                 }
                 char kind = char.ToUpperInvariant(match.Groups[2].Value[0]);
@@ -66,7 +64,7 @@ namespace Melmedex.ExternalLoad.Common.DataModel
                 {
                     return false;
                 }
-                fields.AddRange(Enumerable.Repeat(new DataFormat(kind, width, decimals), repeat));
+                fields.AddRange(Enumerable.Repeat(new DataFormat(kind, width), repeat));
             }
             formatAttributes = fields;
             return true;

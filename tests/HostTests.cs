@@ -1,0 +1,93 @@
+using System;
+using Melmedex.Addins.Infrastructure.Events;
+using Melmedex.Core.Commands;
+using Melmedex.ExternalLoad.Example;
+using Melmedex.UI;
+using Melmedex.UI.Views;
+using Xunit;
+
+namespace Melmedex.ExternalLoad.Tests
+{
+    /// <summary>The host's part: the addins loaded by the example, an External Data setup opened and followed.</summary>
+    public class HostTests : IDisposable
+    {
+        private readonly HostSession host = new HostSession();
+
+        public void Dispose() => host.Dispose();
+
+        private static TableModel ModelOf(string view) =>
+            ((TableView)UIManager.Instance.GetActiveWorkspace().GetView(view)).TableModel;
+
+        [Fact]
+        public void AddinsRegisterOnLoadAndLetGoOnUnload()
+        {
+            host.Run("system model Parts");
+            host.Run("select ProjectSchematic A");
+            Assert.Contains("Edit...", host.Run("menu ProjectSchematic"));
+            Assert.StartsWith("Preview of:", host.Run("show PreviewView"));
+            Assert.Equal(1, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.DesignPointChangedName));
+
+            host.Run("unload");
+
+            Assert.Equal(string.Empty, host.Run("menu ProjectSchematic"));
+            Assert.Equal(0, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.DesignPointAboutToChangeName));
+            Assert.Equal(0, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.DesignPointChangedName));
+            Assert.False(CurrentContext.AsQueryContext.Project.EventSource.HasPersistenceStateChangedHandlers);
+        }
+
+        [Fact]
+        public void EditingAnExternalDataCellBindsTheFourModelsAndTitlesTheTab()
+        {
+            Assert.Equal("A\n", host.Run("system load Loads"));
+            host.Run("edit A");
+
+            string data = host.Run("show Data");
+            Assert.StartsWith("Data: Schematic A : Loads", data);
+            Assert.Contains("Click here to add a file", data);
+            Assert.IsType<Melmedex.ExternalLoad.GUI.FilePropertiesModel>(ModelOf("Property"));
+            Assert.IsType<Melmedex.ExternalLoad.GUI.DataSpecificationModel>(ModelOf("TabularDataView"));
+            Assert.IsType<Melmedex.ExternalLoad.GUI.PreviewModel>(ModelOf("PreviewView"));
+            Assert.Contains("A:Loads", host.Run("show tabs"));
+        }
+
+        [Fact]
+        public void RenamingTheSystemRetitlesItsTab()
+        {
+            host.Run("system load Loads");
+            host.Run("edit A");
+            host.Run("rename A Other");
+            Assert.Contains("A:Other", host.Run("show tabs"));
+        }
+
+        [Fact]
+        public void DesignPointLayoutResetAndCloseDetachReattachAndRemoveTheModels()
+        {
+            host.Run("system load Loads");
+            host.Run("edit A");
+            host.Run("designpoint");
+            Assert.NotNull(ModelOf("Data"));
+
+            host.Run("layout Project");
+            Assert.Null(ModelOf("Data"));
+            host.Run("reset");
+            Assert.Null(ModelOf("Data"));
+
+            host.Run("layout ExternalLoadWorkpage");
+            Assert.NotNull(ModelOf("Data"));
+
+            host.Run("close");
+            Assert.Null(ModelOf("Data"));
+            Assert.NotNull(UIManager.Instance.GetActiveWorkspace().GetView("PreviewView"));
+        }
+
+        [Fact]
+        public void SchematicMenuOfAnExternalDataCellWithoutFilesOffersNeitherEditNorScan()
+        {
+            host.Run("system load Loads");
+            host.Run("select ProjectSchematic A");
+            string menu = host.Run("menu ProjectSchematic");
+            Assert.DoesNotContain("Edit...", menu);
+            Assert.DoesNotContain("Scan for File Changes", menu);
+        }
+    }
+}
