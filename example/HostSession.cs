@@ -89,7 +89,10 @@ namespace Melmedex.ExternalLoad.Example
             switch (command)
             {
                 case "system":
-                    return SchematicHost.AddSystem(SystemTypes[args[0]], Rest(line, 2));
+                    // The host selects the system it has just added.
+                    string cell = SchematicHost.AddSystem(SystemTypes[args[0]], Rest(line, 2));
+                    ((ProjectSchematicView)workspace.GetView(ProjectSchematicView.ViewName)).SelectCell(cell);
+                    return cell;
                 case "rename":
                     SchematicHost.RenameSystem(args[0], Rest(line, 2));
                     return null;

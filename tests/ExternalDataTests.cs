@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Melmedex.Addins.Infrastructure.Events;
-using Melmedex.Core;
-using Melmedex.Core.Addins;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.ProjectSystem;
@@ -15,53 +12,11 @@ using Melmedex.ExternalLoad.Core;
 using Melmedex.ExternalLoad.Core.Commands;
 using Melmedex.ExternalLoad.Core.DataModel;
 using Melmedex.ExternalLoad.Example;
+using Melmedex.ProjectSchematic;
 using Xunit;
 
 namespace Melmedex.ExternalLoad.Tests
 {
-    /// <summary>A fresh project with the core addin loaded, one External Data setup and a temp folder for files.</summary>
-    internal sealed class CoreSetup : IDisposable
-    {
-        private readonly Melmedex.ExternalLoad.Core.Addin addin = new Melmedex.ExternalLoad.Core.Addin();
-
-        public CoreSetup()
-        {
-            FrameworkEvents.Reset();
-            CurrentContext.Reset(new Project());
-            HostState.Reset();
-            addin.Load(new AddinLoadContext());
-            Container = Project.CreateContainer(Melmedex.ExternalLoad.Core.Addin.ExternalLoadSetup);
-            Folder = Path.Combine(Path.GetTempPath(), "el-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Folder);
-        }
-
-        public ICommandContext Context => CurrentContext.AsCommandContext;
-        public Project Project => CurrentContext.AsQueryContext.Project;
-        public DataContainerReference Container { get; }
-        public string Folder { get; }
-
-        public string Write(string name, string text)
-        {
-            string path = Path.Combine(Folder, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
-        public DataReference Add(string name, string text) => AddDataFile.InvokeAndWait(Context, Container, Write(name, text));
-
-        public ExternalLoadFileData FileData(DataReference fileData) => Project.Bind<ExternalLoadFileData>(fileData);
-        public DataReference PropertyRef(DataReference fileData) => FileData(fileData).FileDataProperty;
-        public ExternalLoadFileDataProperty Property(DataReference fileData) => Project.Bind<ExternalLoadFileDataProperty>(PropertyRef(fileData));
-        public List<ExternalLoadColumnData> Columns(DataReference fileData) =>
-            Property(fileData).ColumnsData.Select(c => Project.Bind<ExternalLoadColumnData>(c)).ToList();
-
-        public void Dispose()
-        {
-            addin.Unload(new AddinUnloadContext());
-            Directory.Delete(Folder, true);
-        }
-    }
-
     /// <summary>The example's host session with an External Data system "Loads" open, and a temp folder for files.</summary>
     internal sealed class LoadSession : IDisposable
     {
@@ -93,6 +48,18 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Equal(string.Empty, Run($"set Data {Row(Run("show Data"), "Click here to add a file")} -1 {path}"));
             return path;
         }
+
+        public ICommandContext Context => CurrentContext.AsCommandContext;
+        public Project Project => Context.Project;
+        public DataContainerReference Container => SchematicHost.FindContainer("A");
+
+        /// <summary>Writes a file and adds it with the core command.</summary>
+        public DataReference Add(string name, string text) => AddDataFile.InvokeAndWait(Context, Container, Write(name, text));
+
+        public DataReference PropertyRef(DataReference fileData) => Project.Bind<ExternalLoadFileData>(fileData).FileDataProperty;
+        public ExternalLoadFileDataProperty Property(DataReference fileData) => Project.Bind<ExternalLoadFileDataProperty>(PropertyRef(fileData));
+        public List<ExternalLoadColumnData> Columns(DataReference fileData) =>
+            Property(fileData).ColumnsData.Select(c => Project.Bind<ExternalLoadColumnData>(c)).ToList();
 
         /// <summary>Types a value into the value cell of a Property view row found by its label.</summary>
         public string SetProperty(string label, string value, int column = 1) =>
@@ -161,6 +128,10 @@ namespace Melmedex.ExternalLoad.Tests
             session.Run("set Data 1 2 True");
             session.Run("set Data 1 3 the second file");
             Assert.Contains("| Second | True | the second file", LoadSession.Line(session.Run("show Data"), 1));
+
+            // Sorting by the Master column puts the master file first.
+            ((Melmedex.UI.Views.TableView)Melmedex.UI.UIManager.Instance.GetActiveWorkspace().GetView("Data")).Sort(2, true);
+            Assert.Contains("| Second | True |", LoadSession.Line(session.Run("show Data"), 0));
         }
 
         [Fact]
@@ -260,7 +231,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void NewSetupGetsItsDataWithAnEmptyFileList()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference data = Melmedex.ExternalLoad.Core.Addin.GetExternalLoadDataReferenceFromContainerByType("ExternalLoadData", setup.Context, setup.Container);
             Assert.Empty(setup.Project.Bind<ExternalLoadData>(data).FilesData);
             DataContainerReference model = setup.Project.CreateContainer(Melmedex.ExternalLoad.Core.Addin.ExternalModelSetup);
@@ -274,14 +245,14 @@ namespace Melmedex.ExternalLoad.Tests
         [InlineData("loads.txt", FormatType.Delimited)]
         public void FormatComesFromTheExtension(string name, FormatType expected)
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             Assert.Equal(expected, setup.Property(setup.Add(name, "1,2\n")).FormatType);
         }
 
         [Fact]
         public void IdentifiersStayUniqueOverFilesAndSupportingFiles()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference first = setup.Add("a.csv", "1,2\n");
             DataReference support = InsertSupportFile.InvokeAndWait(setup.Context, setup.Container, first, setup.Write("a.info", "info"));
             Assert.Equal("File2", setup.Project.Bind<ExternalLoadSupportFileData>(support).FileIdentifier);
@@ -293,7 +264,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void DelimitedColumnsAreTheValuesOfTheStartLineAndKeepTheirSettingsWhenReadAgain()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("a.csv", "x;y;z\n1,2,3,4\n");
             Assert.Single(setup.Columns(file));
             SetColumnDataType.InvokeAndWait(setup.Context, setup.PropertyRef(file), setup.Property(file).ColumnsData[0], "Temperature");
@@ -313,7 +284,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void UserDefinedColumnsAreTheFieldsOfTheFormatString()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("a.dat", "   1  2.50  3.75\n");
             SetFormatType.InvokeAndWait(setup.Context, file, setup.PropertyRef(file), FormatType.UserDefinedFormat);
             Assert.Empty(setup.Columns(file));
@@ -326,7 +297,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void AxdtColumnsComeFromEachSectionWithTheirDataTypeAndUnit()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("p.axdt",
                 "# sample\nData\nX Coordinate [mm], Y Coordinate [mm], Temperature [C], Colour [K]\n0, 0, 20, 1\n\nFace Data\nX Coordinate [mm], Pressure [bar]\n1, 2\n");
             ExternalLoadFileDataProperty property = setup.Property(file);
@@ -351,7 +322,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void AxdtCoordinatesWithDifferentUnitsAreFlagged()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("p.axdt", "Data\nX Coordinate [mm], Y Coordinate [m], Temperature [C]\n0, 0, 20\n");
             Assert.True(AXDTFormatHelper.IsAXDTValid(file));
             Assert.False(AXDTFormatHelper.AXDTUnitsHaveSameCoordinates(file));
@@ -364,7 +335,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void ColumnDataTypeKeepsAFittingUnitAndGetsAnIdentifier()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("a.csv", "1,2\n");
             DataReference column = setup.Property(file).ColumnsData[0];
             SetColumnDataType.InvokeAndWait(setup.Context, setup.PropertyRef(file), column, "Displacement");
@@ -379,7 +350,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void MaterialFieldDataDropsDataTypesItDoesNotOffer()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("a.csv", "1,2,3\n");
             List<DataReference> columns = setup.Property(file).ColumnsData;
             SetColumnDataType.InvokeAndWait(setup.Context, setup.PropertyRef(file), columns[0], "Pressure");
@@ -393,7 +364,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void ScaleExpressionsAreConstantsOrFunctionsOfTheCoordinates()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference property = setup.PropertyRef(setup.Add("a.csv", "1\n"));
             foreach ((string expression, bool valid) in new[] { ("2.5e-1*X + sin(Y)^2 - (Z/3)", true), ("-x", true), ("2*", false), ("Q+1", false), ("sqrt(X", false) })
             {
@@ -408,7 +379,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void UnitsThatAreNotUnitsOfTheirQuantityAreInvalid()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("a.csv", "1\n");
             Assert.True(ExternalDataHelper.EnsureUnitsAreWB2Valid(file));
             SetLengthUnit.InvokeAndWait(setup.Context, setup.PropertyRef(file), "degree");
@@ -418,7 +389,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void FilesOfAnotherDesignPointCannotBeImported()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DesignPointService.ChangeBaseDesignPoint("dp1");
             Assert.False(CommonHelper.IsPathValidDesignPointLocation(Path.Combine(DesignPointService.GetDesignPointDirectory("dp0"), "a.csv")));
             Assert.True(CommonHelper.IsPathValidDesignPointLocation(Path.Combine(DesignPointService.GetDesignPointDirectory("dp1"), "a.csv")));
@@ -428,7 +399,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void ReplacingAFileOfAnotherKindTakesItsFormat()
         {
-            using CoreSetup setup = new CoreSetup();
+            using LoadSession setup = new LoadSession();
             DataReference file = setup.Add("a.csv", "1,2\n");
             SetFormatType.InvokeAndWait(setup.Context, file, setup.PropertyRef(file), FormatType.UserDefined);
             ModifyFileData.InvokeAndWait(setup.Context, file, setup.Write("b.txt", "1\n"));

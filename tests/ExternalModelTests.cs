@@ -3,6 +3,8 @@ using System.IO;
 using System.Linq;
 using Melmedex.Addins.Infrastructure.Events;
 using Melmedex.ExternalLoad.Example;
+using Melmedex.UI;
+using Melmedex.UI.Views;
 using Xunit;
 
 namespace Melmedex.ExternalLoad.Tests
@@ -39,6 +41,10 @@ namespace Melmedex.ExternalLoad.Tests
         private static int RowOf(string view, string label) =>
             view.Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0 && char.IsDigit(l[0]) && l.Contains(label))
                 .Select(l => int.Parse(l.Split(':')[0])).First();
+
+        /// <summary>Types a value into the column of the Property row with a label, as it shows now.</summary>
+        private string SetProperty(string label, int column, string value) =>
+            Run($"set Property {RowOf(Run("show Property"), label)} {column} {value}");
 
         /// <summary>An External Model system "Parts" at A, opened, with the files typed in.</summary>
         private void OpenModel(params string[] files)
@@ -78,29 +84,40 @@ namespace Melmedex.ExternalLoad.Tests
             Run($"dialog {bdf}", "button Data 0 0", "click 0");
 
             string data = Run("show Data");
-            Assert.Contains($"{bdf} | [...] | File1", Line(data, 0));
-            Assert.Contains($"{inp} | [...] | File2", Line(data, 1));
+            Assert.Contains($"{bdf} | * [...] | File1", Line(data, 0));
+            Assert.Contains($"{inp} | * [...] | File2", Line(data, 1));
             // The Abaqus file has the "add supporting file" child row; the others have none.
             Assert.Contains("Click here to add a supporting file", Line(data, 2));
             Assert.Contains("Click here to add a file", Line(data, 3));
+
+            Assert.Equal("refused\n", Run("set Data 0 1 File2"));
+            Run("set Data 0 1 Base", "set Data 0 2 Base mesh");
+            Assert.Contains($"{bdf} | * [...] | Base | Base mesh", Line(Run("show Data"), 0));
+
+            // A file row may be cut; the "add a file" row only copied.
+            TableView view = (TableView)UIManager.Instance.GetActiveWorkspace().GetView("Data");
+            Run("select Data 0");
+            Assert.Equal(ClipboardOption.CopyCut, view.GetCopyOption());
+            Run("select Data 3");
+            Assert.Equal(ClipboardOption.Copy, view.GetCopyOption());
         }
 
         [Fact]
         public void SupportingFilesOfAnAbaqusFileAreAddedReplacedRenamedAndDescribed()
         {
-            string inp = NewFile("part.inp"), first = NewFile("mat.txt"), second = NewFile("mat2.txt");
+            string inp = NewFile("part.inp"), first = NewFile("materials.inp"), second = NewFile("materials2.inp");
             OpenModel(inp);
 
             Run($"dialog {first}", "button Data 1 0", "click 0");
-            Assert.Contains($"{first} | [...]* | File2", Line(Run("show Data"), 1));
+            Assert.Contains($"{first} | * [...] | File2", Line(Run("show Data"), 1));
             Run($"dialog {second}", "button Data 1 0", "click 0");
-            Assert.Contains($"{second} | [...]* | File2", Line(Run("show Data"), 1));
+            Assert.Contains($"{second} | * [...] | File2", Line(Run("show Data"), 1));
 
             // Identifiers are unique across the files and supporting files of the model.
             Assert.Equal("refused\n", Run("set Data 1 1 File1"));
             Assert.Equal(string.Empty, Run("set Data 1 1 Materials", "set Data 1 2 Material cards"));
             string data = Run("show Data");
-            Assert.Contains($"{second} | [...]* | Materials | Material cards", Line(data, 1));
+            Assert.Contains($"{second} | * [...] | Materials | Material cards", Line(data, 1));
             Assert.Contains("Click here to add a supporting file", Line(data, 2));
         }
 
@@ -113,10 +130,13 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Contains("Multiple files - Applies to selected files", properties);
             Assert.Contains("Process Mesh200", properties);
 
-            Run($"set Property {RowOf(properties, "Application Source")} 1 Abaqus");
-            Run($"set Property {RowOf(properties, "Unit System")} 1 Metric (mm, t, N, s, mV, mA)");
-            Run($"set Property {RowOf(properties, "Origin X")} 1 2.5", $"set Property {RowOf(properties, "Origin X")} 2 mm");
-            Run($"set Property {RowOf(properties, "Number Of Copies")} 1 2");
+            SetProperty("Application Source", 1, "Abaqus");
+            SetProperty("Unit System", 1, "Metric (mm, t, N, s, mV, mA)");
+            SetProperty("Origin X", 1, "2.5");
+            SetProperty("Origin X", 2, "mm");
+            SetProperty("Node And Element Renumbering Method", 1, "Offset");
+            SetProperty("Node Offset", 1, "1000");
+            SetProperty("Process Model Data", 1, "True");
 
             // Each file alone shows what was written to both.
             foreach (int row in new[] { 0, 2 })
@@ -126,9 +146,18 @@ namespace Melmedex.ExternalLoad.Tests
                 Assert.Contains("Abaqus", single);
                 Assert.Contains("Metric (mm, t, N, s, mV, mA)", single);
                 Assert.Contains("2500 | mm", Line(single, RowOf(single, "Origin X")));
-                Assert.Contains("Transform Original", single);
+                Assert.Contains("1000", Line(single, RowOf(single, "Node Offset")));
+                Assert.Contains("True", Line(single, RowOf(single, "Process Model Data")));
                 Assert.DoesNotContain("Process Mesh200", single);
             }
+
+            // Copies bring back automatic renumbering and offer to transform the original.
+            Run("select Data 0,2");
+            SetProperty("Number Of Copies", 1, "2");
+            properties = Run("show Property");
+            Assert.Contains("Automatic", Line(properties, RowOf(properties, "Renumbering")));
+            Assert.DoesNotContain("Node Offset", properties);
+            Assert.Contains("Transform Original", properties);
         }
 
         [Fact]
@@ -150,7 +179,21 @@ namespace Melmedex.ExternalLoad.Tests
         }
 
         [Fact]
-        public void ApplicationSourceFollowsTheExtensionAndOnlyKnownSourcesAreTaken()
+        public void BrowseAttachesAndReplacesTheSupportingFileOfAnExternalDataTraceFile()
+        {
+            string coord = NewFile("trace.coord"), first = NewFile("first.info"), second = NewFile("second.info");
+            Run("system load Loads", "edit A", $"set Data 0 -1 {coord}");
+
+            Run($"dialog {first}", "button Data 1 0", "click 0");
+            Assert.Contains(first, Line(Run("show Data"), 1));
+            Run($"dialog {second}", "button Data 1 0", "click 0");
+            string data = Run("show Data");
+            Assert.Contains(second, Line(data, 1));
+            Assert.Contains("Click here to add a file", Line(data, 2));
+        }
+
+        [Fact]
+        public void ApplicationSourceFollowsTheExtensionAndOnlyKnownNamesAreTaken()
         {
             OpenModel(NewFile("mesh.dat"), NewFile("mesh.xyz"));
             Run("select Data 0");
@@ -159,7 +202,18 @@ namespace Melmedex.ExternalLoad.Tests
             Run("select Data 1");
             Assert.Contains("MAPDL", Run("show Property"));
 
-            Assert.Equal("error: Unknown application source Solver\n", Run($"set Property {RowOf(properties, "Application Source")} 1 Solver"));
+            Assert.Equal("error: Unknown application source Solver\n", SetProperty("Application Source", 1, "Solver"));
+            // A unit system name that maps to none leaves the file's unit system to be chosen.
+            SetProperty("Unit System", 1, "Metric (m, kg, N, s, V, A)");
+            SetProperty("Unit System", 1, "Imperial");
+            Assert.Contains("(underdefined", Line(Run("show Property"), RowOf(Run("show Property"), "Unit System")));
+
+            // Mesh200 elements are only processed from MAPDL sources.
+            SetProperty("Process Mesh200", 1, "True");
+            SetProperty("Application Source", 1, "Abaqus");
+            SetProperty("Application Source", 1, "MAPDL");
+            properties = Run("show Property");
+            Assert.Contains("False", Line(properties, RowOf(properties, "Process Mesh200")));
         }
 
         [Fact]
@@ -184,6 +238,9 @@ namespace Melmedex.ExternalLoad.Tests
 
             Run("layout Project");
             Assert.Equal("Data: \n", Run("show Data"));
+            Assert.Equal(before, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.EntitiesCreatedName));
+
+            Run("edit A", "close");
             Assert.Equal(before, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.EntitiesCreatedName));
         }
     }

@@ -58,7 +58,7 @@ namespace Melmedex.ExternalLoad.Tests
         }
 
         [Fact]
-        public void MissingMultipleAndTraceFilesHaveNoPreview()
+        public void MissingMultipleTraceAndCdbFilesHaveNoPreview()
         {
             using LoadSession session = new LoadSession();
             string gone = session.AddFile("gone.csv", "1,2\n");
@@ -70,6 +70,11 @@ namespace Melmedex.ExternalLoad.Tests
             session.Run("select Data 0,1");
             Assert.Contains("Multiple files - No Preview", session.Run("show PreviewView"));
             session.Run("select Data 2");
+            Assert.DoesNotContain("0: ", session.Run("show PreviewView"));
+            string cdb = session.AddFile("m.cdb", "/PREP7\n");
+            session.Run("select Data 1");
+            Assert.Contains("1: 1* | 2*", session.Run("show PreviewView"));
+            Assert.Equal(string.Empty, session.Run($"select Data {LoadSession.Row(session.Run("show Data"), cdb)}"));
             Assert.DoesNotContain("0: ", session.Run("show PreviewView"));
         }
 

@@ -5,6 +5,7 @@ using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.Domain;
 using Melmedex.Core.DataModel.ProjectSystem;
+using Melmedex.Core.FileManagement;
 using Melmedex.ExternalLoad.Common;
 using Melmedex.ExternalModel.Core.DataModel;
 using Melmedex.ProjectSchematic.Commands;
@@ -41,7 +42,7 @@ namespace Melmedex.ExternalModel.Core.Commands
             });
             DataReference fileDataRef = project.Create(setup, new ExternalModelFileData
             {
-                File = ExternalModelHelper.RegisterFile(context, setup, path),
+                File = RegisterFileCommand.InvokeAndWait(context, setup, path),
                 FileDataProperty = propertyRef
             });
 
@@ -53,17 +54,14 @@ namespace Melmedex.ExternalModel.Core.Commands
     }
 
     /// <summary>
-    /// Replaces the file of an External Model file data; the application source follows the new extension.
+    /// Replaces the file of an External Model file data.
     /// </summary>
     public static class ModifyFileData
     {
         public static void InvokeAndWait(ICommandContext context, DataReference fileData, string path)
         {
-            ExternalModelFileData data = context.Project.Bind<ExternalModelFileData>(fileData)
-                ?? throw new ArgumentException($"No external model file data {fileData}");
-            data.File = ExternalModelHelper.RegisterFile(context, fileData.Container, path);
+            context.Project.Bind<ExternalModelFileData>(fileData).File = RegisterFileCommand.InvokeAndWait(context, fileData.Container, path);
             context.Project.NotifyModified(fileData, "File");
-            SetApplicationSourceCommand.InvokeAndWait(context, data.FileDataProperty, FEParserHelper.GetApplicationSource(path));
             SetState.InvokeAndWait(fileData.Container);
         }
     }
@@ -75,7 +73,7 @@ namespace Melmedex.ExternalModel.Core.Commands
     {
         public static DataReference InvokeAndWait(ICommandContext context, DataContainerReference setup, DataReference fileData, string path)
         {
-            return InsertRepositorySupportFile.InvokeAndWait(context, setup, fileData, ExternalModelHelper.RegisterFile(context, setup, path));
+            return InsertRepositorySupportFile.InvokeAndWait(context, setup, fileData, RegisterFileCommand.InvokeAndWait(context, setup, path));
         }
     }
 
@@ -110,7 +108,7 @@ namespace Melmedex.ExternalModel.Core.Commands
     {
         public static void InvokeAndWait(ICommandContext context, DataContainerReference setup, DataReference fileData, string path, string fileIdentifier)
         {
-            ModifyRepositorySupportFile.InvokeAndWait(context, setup, fileData, ExternalModelHelper.RegisterFile(context, setup, path), fileIdentifier);
+            ModifyRepositorySupportFile.InvokeAndWait(context, setup, fileData, RegisterFileCommand.InvokeAndWait(context, setup, path), fileIdentifier);
         }
     }
 

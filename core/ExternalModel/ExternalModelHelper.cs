@@ -3,7 +3,6 @@ using System.Linq;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
 using Melmedex.Core.DataModel.ProjectSystem;
-using Melmedex.Core.FileManagement;
 using Melmedex.Core.FileManagement.Queries;
 using Melmedex.ExternalLoad.Common;
 using Melmedex.ExternalModel.Core.DataModel;
@@ -19,8 +18,8 @@ namespace Melmedex.ExternalModel.Core
         public static bool IsFileDataFromRepository(DataReference fileData)
         {
             IQueryContext context = CurrentContext.AsQueryContext;
-            ExternalModelFileData data = context.Project.Bind<ExternalModelFileData>(fileData);
-            return data != null && IsRepositoryFile(context, data.File);
+            DataReference file = context.Project.Bind<ExternalModelFileData>(fileData)?.File;
+            return file != null && (bool)GetFileEntityPropertiesQuery.InvokeAndWait(context, file)[nameof(GetFileEntityPropertiesResult.IsRepositoryFile)];
         }
 
         internal static DataReference GetExternalModelData(IQueryContext context, DataContainerReference setup) =>
@@ -36,10 +35,6 @@ namespace Melmedex.ExternalModel.Core
             foreach (DataReference fileData in model.FilesData)
             {
                 ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(CommonHelper.GetFileDataProperty(fileData));
-                if (property == null)
-                {
-                    continue;
-                }
                 used.Add(property.FileIdentifier);
                 used.UnionWith(property.SupportingFiles.Select(s => project.Bind<ExternalModelSupportFileData>(s)?.FileIdentifier));
             }
@@ -50,12 +45,5 @@ namespace Melmedex.ExternalModel.Core
             }
             return "File" + index;
         }
-
-        /// <summary>Registers a path with the host's file management; returns the file entity.</summary>
-        internal static DataReference RegisterFile(ICommandContext context, DataContainerReference container, string path) =>
-            RegisterFileCommand.InvokeAndWait(context, container, path);
-
-        private static bool IsRepositoryFile(IQueryContext context, DataReference file) =>
-            file != null && (bool)GetFileEntityPropertiesQuery.InvokeAndWait(context, file)[nameof(GetFileEntityPropertiesResult.IsRepositoryFile)];
     }
 }

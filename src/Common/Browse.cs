@@ -1,4 +1,3 @@
-using System.Linq;
 using Melmedex.UI;
 using Melmedex.UI.Attributes;
 using Melmedex.UI.Interfaces;
@@ -23,11 +22,7 @@ namespace Melmedex.ExternalLoad.GUI.Common
 
         public void Invoke( GuiOperationContext context )
         {
-            EditButtonArgs args = context.Data as EditButtonArgs;
-            if( args == null )
-            {
-                return;
-            }
+            EditButtonArgs args = (EditButtonArgs)context.Data;
 
             // A cell without a tag, or a tag of the "add a file" row, adds files.
             bool isNewRow = args.IsNewRow || args.Tag == null || args.Tag.IsNewRow;
@@ -35,7 +30,7 @@ namespace Melmedex.ExternalLoad.GUI.Common
             {
                 BrowseExternalModel( args, isNewRow );
             }
-            else if( args.ExternalLoadTable != null )
+            else
             {
                 BrowseExternalData( args, isNewRow );
             }
@@ -93,11 +88,11 @@ namespace Melmedex.ExternalLoad.GUI.Common
             }
             else if( args.Tag.IsSupportFile )
             {
-                outline.AddOrModifySupportFile( args.Tag.FileData, files.First() );
+                outline.AddOrModifySupportFile( args.Tag.FileData, files[ 0 ] );
             }
             else
             {
-                FilesOutlineModel.ChangeFileData( args.Tag.FileData, files.First() );
+                FilesOutlineModel.ChangeFileData( args.Tag.FileData, files[ 0 ] );
             }
             outline.TriggerUpdate();
         }

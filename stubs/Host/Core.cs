@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Linq;
 using Melmedex.Addins.Infrastructure.Events;
 using Melmedex.Core.Commands;
 using Melmedex.Core.Events;
@@ -15,7 +14,7 @@ namespace Melmedex.Core
     public static class HostState
     {
         /// <summary>
-        /// Starts a host session: resets preferences, unit settings, translations, design points and paths,
+        /// Starts a host session: resets preferences, unit settings, design points and paths,
         /// and makes every new workspace show the project schematic.
         /// </summary>
         public static void Reset()
@@ -23,7 +22,6 @@ namespace Melmedex.Core
             UI.UIManager.BuiltInViews[ProjectSchematic.View.ProjectSchematicView.ViewName] = name => new ProjectSchematic.View.ProjectSchematicView(name);
             Preference.Preferences.Reset();
             Units.OptionsHelper.UseProjectUnit = false;
-            Locale.TranslationFile.Reset();
             Services.DesignPointService.Reset();
             Utilities.PathHelper.AddinsBaseDirectory = AppContext.BaseDirectory;
         }
@@ -42,14 +40,8 @@ namespace Melmedex.Core.Locale
 
     public static class TranslationFile
     {
-        private static readonly List<string> loaded = new List<string>();
-
-        /// <summary>The translation files the addins asked for, in order.</summary>
-        public static IReadOnlyList<string> Loaded => loaded;
-
-        public static void LoadTranslation(string name) { loaded.Add(name); }
-
-        internal static void Reset() { loaded.Clear(); }
+        /// <summary>Loads nothing: the stand-in has no translations, so Message.Format returns texts as given.</summary>
+        public static void LoadTranslation(string name) { }
     }
 
     /// <summary>Marks a method whose messages the translation dictionary skips.</summary>

@@ -164,17 +164,6 @@ namespace Melmedex.ProjectSchematic.Queries
             return system == null ? null : context.Project.Bind<SystemEntity>(system).UniqueSystemDirectoryName;
         }
     }
-
-    public static class GetComponentStateQuery
-    {
-        /// <summary>The state of the component owning a container.</summary>
-        public static ComponentState InvokeAndWait(IQueryContext context, DataContainerReference container)
-        {
-            DataReference component = GetMasterComponentForContainerQuery.InvokeAndWait(context, container)
-                ?? throw new ArgumentException($"No component edits {container}");
-            return context.Project.Bind<ComponentEntity>(component).State;
-        }
-    }
 }
 
 namespace Melmedex.ProjectSchematic

@@ -189,7 +189,7 @@ namespace Melmedex.Units.Queries
 {
     public static class GetProjectUnitSystemQuery
     {
-        public const string StaticID = "Melmedex.Units:ProjectUnits";
+        private const string StaticID = "Melmedex.Units:ProjectUnits";
 
         /// <summary>The project's unit system entity, created with the first unit system on first use.</summary>
         public static DataReference InvokeAndWait(IQueryContext context)

@@ -2,9 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melmedex.Core.Commands;
-using Melmedex.Core.DataModel.ProjectSystem;
-using Melmedex.Core.Events;
 
 namespace Melmedex.Utilities
 {
@@ -57,14 +54,7 @@ namespace Melmedex.Addins.Infrastructure.Events
 {
     public partial class FrameworkEvents
     {
-        /// <summary>Raised after the host replaced the current project by another.</summary>
+        /// <summary>Raised when the user opens another project; this stand-in opens none.</summary>
         public event EventHandler<FrameworkEventArgs> ProjectReplaced;
-
-        /// <summary>Makes a project the current one (the user opened another) and raises ProjectReplaced.</summary>
-        public void ReplaceProject(Project project)
-        {
-            CurrentContext.Reset(project);
-            ProjectReplaced?.Invoke(this, new FrameworkEventArgs(new StandardDataEvent("ProjectReplaced", "Project")));
-        }
     }
 }

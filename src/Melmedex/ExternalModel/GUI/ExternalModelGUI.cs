@@ -49,8 +49,6 @@ namespace Melmedex.ExternalModel.GUI
         internal static void StartEditing(View projectSchematicView, DataContainerReference container)
         {
             Workspace workspace = projectSchematicView.Workspace;
-            if (workspace == null)
-                return;
 
             FilesOutlineModel filesOutlineModel = workspace.GetCustomData<FilesOutlineModel>(string.Empty);
             if (filesOutlineModel == null)
