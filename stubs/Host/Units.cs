@@ -70,7 +70,7 @@ namespace Melmedex.Core.Units
             ["Heat Generation"] = (new[] { "W m^-3", "W mm^-3", "BTU s^-1 in^-3", "BTU s^-1 ft^-3", "W cm^-3" }, new string[0]),
             ["Heat Rate"] = (new[] { "W", "mW", "BTU s^-1", "BTU s^-1", "W" }, new string[0]),
             ["Strain"] = (new[] { "m m^-1", "mm mm^-1", "in in^-1", "ft ft^-1", "cm cm^-1" }, new string[0]),
-            ["Body Force Density"] = (new[] { "N m^-3", "N mm^-3", "lbf in^-3", "lbf ft^-3", "dyne cm^-3" }, new string[0]),
+            ["Specific Weight"] = (new[] { "N m^-3", "N mm^-3", "lbf in^-3", "lbf ft^-3", "dyne cm^-3" }, new string[0]),
             ["Velocity"] = (new[] { "m s^-1", "mm s^-1", "in s^-1", "ft s^-1", "cm s^-1" }, new string[0])
         };
 
