@@ -5,7 +5,11 @@ using System.Linq;
 using Melmedex.Addins.Infrastructure.StaticHelpers;
 using Melmedex.Core.Commands;
 using Melmedex.Core.DataModel;
+using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Core.Services;
+using Melmedex.ProjectSchematic.Commands;
+using Melmedex.ProjectSchematic.Data;
+using Melmedex.ProjectSchematic.Queries;
 
 namespace Melmedex.ExternalLoad.Common
 {
@@ -42,5 +46,39 @@ namespace Melmedex.ExternalLoad.Common
         /// <summary>The supporting files of a file's properties; null when there is no such entity.</summary>
         public static List<DataReference> GetSupportingFiles(DataReference fileDataProperty) =>
             DataModelHelper.GetProperty<List<DataReference>>(CurrentContext.AsQueryContext, fileDataProperty, "SupportingFiles");
+
+        /// <summary>
+        /// Sets the state of a setup's component from its files (setupData lists them in FilesData):
+        /// Unfulfilled without files, AttentionRequired when a file or supporting file is missing on
+        /// disk, else UpToDate.
+        /// </summary>
+        public static void SetComponentState(DataContainerReference setup, DataReference setupData)
+        {
+            ICommandContext context = CurrentContext.AsCommandContext;
+            DataReference component = GetMasterComponentForContainerQuery.InvokeAndWait(context, setup);
+            List<DataReference> filesData = DataModelHelper.GetProperty<List<DataReference>>(context, setupData, "FilesData");
+            if (component == null || filesData == null)
+            {
+                return;
+            }
+
+            ComponentState state = filesData.Count == 0 ? ComponentState.Unfulfilled : ComponentState.UpToDate;
+            foreach (DataReference fileData in filesData)
+            {
+                IEnumerable<DataReference> files = (GetSupportingFiles(GetFileDataProperty(fileData)) ?? new List<DataReference>())
+                    .Select(supportFile => DataModelHelper.GetProperty<DataReference>(context, supportFile, "File"))
+                    .Prepend(DataModelHelper.GetProperty<DataReference>(context, fileData, "File"));
+                if (files.Any(file => !File.Exists(DataModelHelper.GetProperty<string>(context, file, "Location"))))
+                {
+                    state = ComponentState.AttentionRequired;
+                }
+            }
+
+            // Only a change is written, since the outline calls this on every redraw of a missing file.
+            if (DataModelHelper.GetProperty<ComponentState>(context, component, "State") != state)
+            {
+                SetComponentStateCommand.InvokeAndWait(context, setup, state);
+            }
+        }
     }
 }

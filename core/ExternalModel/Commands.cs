@@ -169,41 +169,10 @@ namespace Melmedex.ExternalModel.Core.Commands
         }
     }
 
-    /// <summary>
-    /// Checks an External Model setup's files and sets its component's state: Unfulfilled without files,
-    /// AttentionRequired when a file or supporting file is missing on disk, else UpToDate.
-    /// </summary>
+    /// <summary>Checks an External Model setup's files and sets its component's state.</summary>
     public static class SetState
     {
-        public static void InvokeAndWait(DataContainerReference setup)
-        {
-            ICommandContext context = CurrentContext.AsCommandContext;
-            Project project = context.Project;
-            DataReference component = GetMasterComponentForContainerQuery.InvokeAndWait(context, setup);
-            ExternalModelData model = project.Bind<ExternalModelData>(ExternalModelHelper.GetExternalModelData(context, setup));
-            if (component == null || model == null)
-            {
-                return;
-            }
-
-            ComponentState state = model.FilesData.Count == 0 ? ComponentState.Unfulfilled : ComponentState.UpToDate;
-            foreach (ExternalModelFileData fileData in model.FilesData.Select(f => project.Bind<ExternalModelFileData>(f)))
-            {
-                ExternalModelFileDataProperty property = project.Bind<ExternalModelFileDataProperty>(fileData.FileDataProperty);
-                IEnumerable<DataReference> files = property.SupportingFiles
-                    .Select(s => project.Bind<ExternalModelSupportFileData>(s).File)
-                    .Prepend(fileData.File);
-                if (files.Any(f => !System.IO.File.Exists(project.Bind<FileEntity>(f)?.Location)))
-                {
-                    state = ComponentState.AttentionRequired;
-                }
-            }
-
-            // Only a change is written, since the outline calls this on every redraw of a missing file.
-            if (project.Bind<ComponentEntity>(component).State != state)
-            {
-                SetComponentStateCommand.InvokeAndWait(context, setup, state);
-            }
-        }
+        public static void InvokeAndWait(DataContainerReference setup) =>
+            CommonHelper.SetComponentState(setup, ExternalModelHelper.GetExternalModelData(CurrentContext.AsQueryContext, setup));
     }
 }
