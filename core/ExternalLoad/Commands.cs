@@ -113,8 +113,7 @@ namespace Melmedex.ExternalLoad.Core.Commands
             {
                 File = repoFile,
                 FileIdentifier = ColumnReader.NewIdentifier("File", AddDataFile.UsedFileIdentifiers(project, data))
-            });
-            project.Bind<ExternalLoadFileDataProperty>(propertyRef).SupportingFiles.Add(supportRef);
+            }, project.Bind<ExternalLoadFileDataProperty>(propertyRef).SupportingFiles.Add);
             project.NotifyModified(propertyRef, nameof(ExternalLoadFileDataProperty.SupportingFiles));
             SetState.InvokeAndWait(setup);
             return supportRef;

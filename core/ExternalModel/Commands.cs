@@ -93,8 +93,7 @@ namespace Melmedex.ExternalModel.Core.Commands
             {
                 File = repoFile,
                 FileIdentifier = ExternalModelHelper.NewFileIdentifier(context, model)
-            });
-            property.SupportingFiles.Add(supportRef);
+            }, property.SupportingFiles.Add);
             project.NotifyModified(propertyRef, "SupportingFiles");
             SetState.InvokeAndWait(setup);
             return supportRef;

@@ -136,13 +136,17 @@ namespace Melmedex.Core.DataModel.ProjectSystem
             return store.Find(reference);
         }
 
-        /// <summary>Adds an entity to a container under a new identifier and raises EntitiesCreated.</summary>
-        public DataReference Create(DataContainerReference container, DataObject entity)
+        /// <summary>
+        /// Adds an entity to a container under a new identifier and raises EntitiesCreated, after
+        /// the command has linked it where it belongs (linked, when given).
+        /// </summary>
+        public DataReference Create(DataContainerReference container, DataObject entity, Action<DataReference> linked = null)
         {
             DataObjectContainer store = stores[container];
             DataReference reference = new DataReference(container, entity.TypeName, $"{entity.TypeName}:{store.NextId()}");
             entity.Attach(this, reference);
             store.Add(entity);
+            linked?.Invoke(reference);
             FrameworkEvents.Instance.Raise(FrameworkEvents.EntitiesCreatedName,
                 new StandardDataEvent("EntitiesCreated", "Project", "Entities", new DataReferenceSet(new[] { reference })));
             return reference;
