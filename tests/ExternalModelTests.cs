@@ -232,16 +232,16 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void LeavingTheWorkpageUnhooksTheModelsAndStopsTheirListening()
         {
-            int before = FrameworkEvents.Instance.HandlerCount(FrameworkEvents.EntitiesCreatedName);
+            int before = EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName);
             OpenModel();
-            Assert.Equal(before + 1, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.EntitiesCreatedName));
+            Assert.Equal(before + 1, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));
 
             Run("layout Project");
             Assert.Equal("Data: \n", Run("show Data"));
-            Assert.Equal(before, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.EntitiesCreatedName));
+            Assert.Equal(before, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));
 
             Run("edit A", "close");
-            Assert.Equal(before, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.EntitiesCreatedName));
+            Assert.Equal(before, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));
         }
     }
 }

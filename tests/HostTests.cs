@@ -25,14 +25,15 @@ namespace Melmedex.ExternalLoad.Tests
             host.Run("select ProjectSchematic A");
             Assert.Contains("Edit...", host.Run("menu ProjectSchematic"));
             Assert.StartsWith("Preview of:", host.Run("show PreviewView"));
-            Assert.Equal(1, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.DesignPointChangedName));
+            Assert.Equal(1, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.DesignPointChangedName));
+            Assert.Equal(1, EventHandlers.Count(CurrentContext.AsQueryContext.Project.EventSource, "PersistenceStateChanged"));
 
             host.Run("unload");
 
             Assert.Equal(string.Empty, host.Run("menu ProjectSchematic"));
-            Assert.Equal(0, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.DesignPointAboutToChangeName));
-            Assert.Equal(0, FrameworkEvents.Instance.HandlerCount(FrameworkEvents.DesignPointChangedName));
-            Assert.False(CurrentContext.AsQueryContext.Project.EventSource.HasPersistenceStateChangedHandlers);
+            Assert.Equal(0, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.DesignPointAboutToChangeName));
+            Assert.Equal(0, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.DesignPointChangedName));
+            Assert.Equal(0, EventHandlers.Count(CurrentContext.AsQueryContext.Project.EventSource, "PersistenceStateChanged"));
         }
 
         [Fact]

@@ -42,7 +42,6 @@ namespace Melmedex.Core.Events
     public partial class ProjectEventSource
     {
         public event EventHandler<Melmedex.Core.Persistence.PersistenceActionsEventArgs> PersistenceStateChanged;
-        public bool HasPersistenceStateChangedHandlers => PersistenceStateChanged != null;
     }
 }
 
@@ -87,17 +86,6 @@ namespace Melmedex.Addins.Infrastructure.Events
             };
             handler?.Invoke(this, new FrameworkEventArgs(eventInformation));
         }
-
-        /// <summary>How many handlers an event has (the host's diagnostics).</summary>
-        public int HandlerCount(string name) => (name switch
-        {
-            EntitiesCreatedName => EntitiesCreated,
-            EntityModifiedName => EntityModified,
-            EntitiesDeletedName => EntitiesDeleted,
-            DesignPointAboutToChangeName => DesignPointAboutToChange,
-            DesignPointChangedName => DesignPointChanged,
-            _ => null
-        })?.GetInvocationList().Length ?? 0;
     }
 }
 
