@@ -1511,8 +1511,8 @@ namespace Melmedex.ExternalLoad.GUI
                     typeConvertedValue = new TableCellInfo(Message.Format("Origin X"), true, 1, 1);
                     break;
                 case 1:
-                    // The value column is shown in the project unit when that option is on. The
-                    // unit column below always shows the stored unit.
+                    // The value column is shown in the project unit when that option is on, and
+                    // the unit column below names that unit.
                     typeConvertedValue = ConvertValueToCurrentUnit("OriginX",
                         "OriginXUnit", "Length");
                     break;

@@ -173,6 +173,9 @@ namespace Melmedex.ExternalLoad.Tests
                 Assert.Contains(row, shown);
             }
             Assert.Contains("'2*' is not a valid expression", LoadSession.Line(shown, LoadSession.Row(shown, "X Coordinate*")));
+            session.Run("units MetricMM");
+            session.Run("units display");
+            Assert.Contains("Origin X* | 5000 | mm", session.Run("show Property"));
 
             session.Run("select Data 0");
             string columns = session.Run("show TabularDataView");

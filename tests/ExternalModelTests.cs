@@ -60,16 +60,23 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void EditOpensTheExternalModelWorkpageWithItsModels()
         {
-            Assert.Equal("A\n", Run("system model Parts"));
-            Run("edit A");
+            string file = NewFile("a.inp");
+            OpenModel(file);
+            Run("select Data 0");
+            Assert.Equal("B\n", Run("system model Other"));
+            Run("edit B");
 
             Assert.Contains("Edit...", Run("menu ProjectSchematic"));
-            Assert.Contains("A:Parts", Run("show tabs"));
+            Assert.Contains("B:Other", Run("show tabs"));
             string data = Run("show Data");
-            Assert.Contains("Schematic A : Parts", data);
+            Assert.Contains("Schematic B : Other", data);
             Assert.Contains("Data Source | Location | Identifier | Description", data);
             Assert.Contains("Click here to add a file", Line(data, 0));
-            Assert.StartsWith("Property: ", Run("show Property"));
+            Assert.DoesNotContain(file, Run("show Property"));
+
+            // Back on A's tab, its file is still the selected one.
+            Run("edit A");
+            Assert.Contains(file, Run("show Property"));
         }
 
         [Fact]

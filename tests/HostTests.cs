@@ -63,18 +63,22 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void DesignPointLayoutResetAndCloseDetachReattachAndRemoveTheModels()
         {
-            host.Run("system load Loads");
+            host.Run("system load Inlet");
             host.Run("edit A");
-            host.Run("designpoint");
-            Assert.NotNull(ModelOf("Data"));
+            host.Run("system load Outlet");
+            host.Run("edit B");
 
             host.Run("layout Project");
             Assert.Null(ModelOf("Data"));
             host.Run("reset");
             Assert.Null(ModelOf("Data"));
 
+            // The first tab of the layout comes forward with its own system.
             host.Run("layout ExternalLoadWorkpage");
-            Assert.NotNull(ModelOf("Data"));
+            Assert.StartsWith("Data: Schematic A : Inlet", host.Run("show Data"));
+            host.Run("select ProjectSchematic Z");
+            host.Run("designpoint");
+            Assert.StartsWith("Data: Schematic A : Inlet", host.Run("show Data"));
 
             host.Run("close");
             Assert.Null(ModelOf("Data"));

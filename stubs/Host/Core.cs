@@ -179,7 +179,10 @@ namespace Melmedex.Core.Services
         /// <summary>The folder of a design point.</summary>
         public static string GetDesignPointDirectory(string name) => Path.Combine(ProjectDirectory, name);
 
-        /// <summary>Makes a design point (a new one when not named) the base one; returns its name.</summary>
+        /// <summary>
+        /// Makes a design point (a new one when not named) the base one; returns its name. The project is
+        /// reloaded in between, so each workspace's current tab gets its views' saved state back.
+        /// </summary>
         public static string ChangeBaseDesignPoint(string name = null)
         {
             name ??= $"dp{names.Count}";
@@ -189,6 +192,11 @@ namespace Melmedex.Core.Services
                 names.Add(name);
             }
             BaseDesignPoint = name;
+            foreach (Melmedex.UI.Workspaces.Workspace workspace in Melmedex.UI.UIManager.Instance.AllWorkspaces)
+            {
+                workspace.SaveCurrentTab();
+                workspace.RestoreCurrentTab();
+            }
             FrameworkEvents.Instance.Raise(FrameworkEvents.DesignPointChangedName, Change(FrameworkEvents.DesignPointChangedName));
             return name;
         }

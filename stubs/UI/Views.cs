@@ -46,12 +46,21 @@ namespace Melmedex.UI.Views
         /// <summary>The selected item when exactly one is selected and it is a T; otherwise default.</summary>
         public T GetSingleUISelection<T>() => selection.Count == 1 && selection[0] is T item ? item : default(T);
 
+        /// <summary>The selected items.</summary>
+        internal List<object> Selection => selection.ToList();
+
         /// <summary>Selects items (what the user picked) and raises UISelectionEvent.</summary>
         public void SetSelection(IEnumerable<object> items)
         {
-            selection = items.ToList();
             if (Workspace != null)
                 Workspace.ActiveView = this;
+            RestoreSelection(items);
+        }
+
+        /// <summary>Selects items without the user (the host restoring a tab) and raises UISelectionEvent.</summary>
+        internal void RestoreSelection(IEnumerable<object> items)
+        {
+            selection = items.ToList();
             UIManager.Instance.EventManager.Publish(new UISelectionEvent(this, selection.ToList()));
         }
 
@@ -413,6 +422,10 @@ namespace Melmedex.UI.Views
 
         internal void Hooked(View view) => AdjustSavedUIState(view, true);
 
+        internal void SaveContext(View view, IDictionary<string, object> dict) => SaveForContext(view, dict);
+
+        internal void RestoreSavedContext(View view, IDictionary<string, object> dict) => RestoreContext(view, dict);
+
         internal int CompareRows(int rowIndex1, int rowIndex2, int column, object data1, object data2) =>
             Compare(rowIndex1, rowIndex2, column, data1, data2);
 
@@ -426,10 +439,20 @@ namespace Melmedex.UI.Views
                 view.Redraw();
         }
 
-        /// <summary>An option cell listing the quantity's units (and the extra ones), showing unit.</summary>
+        /// <summary>
+        /// An option cell listing the quantity's units (and the extra ones), showing unit, or the project
+        /// unit system's unit when values are shown in the project's units and the setting is not ignored.
+        /// </summary>
         public static TableCellInfo CreateUnitCell(string quantityType, string unit, bool isReadOnly, bool ignoreUnitDisplaySetting,
             List<string> extraUnits = null)
         {
+            if (!ignoreUnitDisplaySetting && Melmedex.Core.Units.OptionsHelper.UseProjectUnit)
+            {
+                IQueryContext context = CurrentContext.AsQueryContext;
+                string unitSystem = context.Project.Bind<Melmedex.Units.DataModel.UnitSystemEntity>(
+                    Melmedex.Units.Queries.GetProjectUnitSystemQuery.InvokeAndWait(context))?.UnitSystemName;
+                unit = Melmedex.Core.Units.UnitsManager.GetQuantityUnitForUnitSystem(unitSystem, quantityType) ?? unit;
+            }
             List<string> units = Melmedex.Core.Units.UnitsManager.GetQuantityUnits(quantityType).ToList();
             if (extraUnits != null)
                 units.AddRange(extraUnits.Where(u => !units.Contains(u)));

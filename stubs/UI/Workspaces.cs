@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Melmedex.Core.DataModel.ProjectSystem;
 using Melmedex.Core.Events;
 using Melmedex.UI.Views;
 
@@ -85,12 +86,46 @@ namespace Melmedex.UI.Workspaces
             Activate(Tabs.First(t => t.AssociatedLayout == layout));
         }
 
+        /// <summary>
+        /// Saves the views' state on the current tab, makes the tab current and restores its views (the
+        /// selections are announced before the events).
+        /// </summary>
         private void Activate(TabContext tab)
         {
             UIManager ui = UIManager.Instance;
+            SaveCurrentTab();
             CurrentTab = tab;
+            RestoreCurrentTab();
             ui.EventManager.Publish(new ActiveLayoutChangedEvent(this, tab.AssociatedLayout));
             ui.EventManager.Publish(new ActiveTabContextChangedEvent(tab, GetView("TabContext")));
+        }
+
+        /// <summary>Keeps each view's selection, and the saved context of the model it shows, for the current tab.</summary>
+        internal void SaveCurrentTab()
+        {
+            foreach (View view in views)
+            {
+                Dictionary<string, object> context = new Dictionary<string, object>();
+                (view as TableView)?.TableModel?.SaveContext(view, context);
+                CurrentTab.SavedViews[view.Name] = (view.Selection, context);
+            }
+        }
+
+        /// <summary>
+        /// Gives each view what it had on the current tab: the schematic selects the tab's own system (a
+        /// tab without one gets its saved selection), every other view its selection on that tab, or none;
+        /// a shown model gets its saved context back. Each selection is announced, the schematic's first.
+        /// </summary>
+        internal void RestoreCurrentTab()
+        {
+            foreach (View view in views.OrderBy(v => v.Name != "ProjectSchematic").ToList())
+            {
+                CurrentTab.SavedViews.TryGetValue(view.Name, out (List<object> Selection, Dictionary<string, object> Context) saved);
+                if (saved.Context != null)
+                    (view as TableView)?.TableModel?.RestoreSavedContext(view, saved.Context);
+                bool ownSystem = view.Name == "ProjectSchematic" && CurrentTab.Source is DataContainerReference;
+                view.RestoreSelection(ownSystem ? new List<object> { CurrentTab.Source } : saved.Selection ?? new List<object>());
+            }
         }
 
         private void AddView(View view)
@@ -157,6 +192,10 @@ namespace Melmedex.UI.Workspaces
         public string AssociatedLayout { get; }
         public string Title { get; internal set; }
         public Toolkit.Image Image { get; internal set; }
+
+        /// <summary>Each view's selection and saved model context on this tab, by view name.</summary>
+        internal Dictionary<string, (List<object> Selection, Dictionary<string, object> Context)> SavedViews { get; } =
+            new Dictionary<string, (List<object> Selection, Dictionary<string, object> Context)>();
 
         /// <summary>Whether the title shows the schematic coordinate.</summary>
         public bool ShowCoordinate { get; set; } = true;
