@@ -179,6 +179,11 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Contains("3: C*", columns);
             session.Run("set TabularDataView 2 1 Y Coordinate");
             Assert.Contains("2: B* | Y Coordinate | degree |", session.Run("show TabularDataView"));
+
+            // An AXDT file selected with a file of another format shows no columns.
+            session.AddFile("p.axdt", "Data\nTemperature [C]\n1\n");
+            session.Run("select Data 0,2");
+            Assert.Equal("TabularDataView: File - AXDT Format Type with other Format Type(s) - Data will not be shown\n", session.Run("show TabularDataView"));
         }
 
         [Fact]

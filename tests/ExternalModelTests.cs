@@ -163,11 +163,15 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void BrowseAddsAndReplacesExternalDataFilesAndCancelChangesNothing()
         {
-            string a = NewFile("a.csv"), b = NewFile("b.csv"), c = NewFile("c.csv");
+            string a = NewFile("a.csv"), b = NewFile("b.csv"), c = NewFile("c.csv"), coord = NewFile("part.coord");
+            NewFile("part.info");
             Run("system load Loads", "edit A");
 
-            Assert.Contains("Browse...", Run($"dialog {a} {b}", "button Data 0 0"));
+            Assert.Contains("Browse...", Run($"dialog {a} {b} {coord} {NewFile("skin.surface")}", "button Data 0 0"));
             Run("click 0");
+            // The .info file attached while the files are added gets an identifier of its own.
+            string[] identifiers = Run("show Data").Split('\n').Select(l => l.Split(" | ")).Where(l => l.Length > 2 && l[2].StartsWith("File")).Select(l => l[2].Split(' ')[0]).ToArray();
+            Assert.Equal(5, identifiers.Distinct().Count());
             Assert.Equal("All Files (*.*)|*.*", Run("show dialog").TrimEnd());
             Run($"dialog {c}", "button Data 0 0", "click 0");
             string data = Run("show Data");

@@ -50,21 +50,20 @@ namespace Melmedex.ExternalLoad.Core.Commands
             return fileDataRef;
         }
 
-        /// <summary>The identifiers of a setup's files and supporting files.</summary>
+        /// <summary>
+        /// The identifiers of a setup's files and supporting files, including a file still being added
+        /// (its properties exist before it is listed).
+        /// </summary>
         internal static IEnumerable<string> UsedFileIdentifiers(Project project, ExternalLoadData data)
         {
-            foreach (DataReference fileData in data.FilesData)
+            DataContainerReference setup = data.GetDataReference().Container;
+            foreach (DataReference property in project.GetDataReferencesByType(setup, nameof(ExternalLoadFileDataProperty)))
             {
-                ExternalLoadFileDataProperty property = project.Bind<ExternalLoadFileDataProperty>(project.Bind<ExternalLoadFileData>(fileData)?.FileDataProperty);
-                if (property == null)
-                {
-                    continue;
-                }
-                yield return property.FileIdentifier;
-                foreach (DataReference supportFile in property.SupportingFiles)
-                {
-                    yield return project.Bind<ExternalLoadSupportFileData>(supportFile)?.FileIdentifier;
-                }
+                yield return project.Bind<ExternalLoadFileDataProperty>(property).FileIdentifier;
+            }
+            foreach (DataReference supportFile in project.GetDataReferencesByType(setup, nameof(ExternalLoadSupportFileData)))
+            {
+                yield return project.Bind<ExternalLoadSupportFileData>(supportFile).FileIdentifier;
             }
         }
     }

@@ -32,8 +32,8 @@ namespace Melmedex.ExternalLoad.Core.DataModel
         CSV,
         TSV,
         Table,
-        ANSYSAFD,
-        TableMetric,
+        ANSYSAFD = AXDT,
+        TableMetric = Table + 2,
         FLUENTUNSTRUCTURED,
         FLUENTSTRUCTURED,
         FLUENTDataFile
