@@ -54,6 +54,7 @@ namespace Melmedex.ExternalLoad.GUI
         private const string SubLayout = "Melmedex.ExternalLoad.Core.Addin:ExternalLoadSetup";
         private const string ModelSubLayout = "Melmedex.ExternalLoad.Core.Addin:ExternalModelSetup";
         private const string DefaultSubLayout = "Default";
+        private ExternalModelGUI externalmodelgui;
 
         internal static ImageLibrary ImageLibrary;
         /// <summary>
@@ -270,6 +271,9 @@ namespace Melmedex.ExternalLoad.GUI
                 
                 ProjectEventSource events = CurrentContext.AsQueryContext.Project.EventSource;                
                 events.PersistenceStateChanged -= EventsPersistenceStateChanged;
+                UIManager.Instance.EventManager.Unsubscribe(this);
+                UIManager.Instance.EventManager.Unsubscribe(externalmodelgui);
+                FrameworkEvents.Instance.EntityModified -= InstanceEntityModified;
                 Console.WriteLine("Melmedex.ExternalLoad.GUI: Unload Finished");
             }
             catch (Exception ex)
@@ -289,10 +293,9 @@ namespace Melmedex.ExternalLoad.GUI
                 string imagesFolder = global::System.IO.Path.Combine(PathHelper.AddinsBaseDirectory, "Images");
                 context.RegisterImageDirectory(imagesFolder);
 
-                // These subscriptions are not removed in Unload.
                 UIManager.Instance.EventManager.Subscribe(this);
                 FrameworkEvents.Instance.EntityModified += InstanceEntityModified;
-                ExternalModelGUI externalmodelgui = new ExternalModelGUI();
+                externalmodelgui = new ExternalModelGUI();
                 Console.WriteLine(externalmodelgui.ToString());
                 Console.WriteLine("Melmedex.ExternalLoad.GUI: IDefineGui.Load Finished");
             }

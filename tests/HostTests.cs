@@ -27,6 +27,8 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.StartsWith("Preview of:", host.Run("show PreviewView"));
             Assert.Equal(1, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.DesignPointChangedName));
             Assert.Equal(1, EventHandlers.Count(CurrentContext.AsQueryContext.Project.EventSource, "PersistenceStateChanged"));
+            Assert.Equal(1, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntityModifiedName));
+            Assert.Equal(2, EventHandlers.Observers(UIManager.Instance.EventManager));
 
             host.Run("unload");
 
@@ -34,6 +36,8 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Equal(0, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.DesignPointAboutToChangeName));
             Assert.Equal(0, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.DesignPointChangedName));
             Assert.Equal(0, EventHandlers.Count(CurrentContext.AsQueryContext.Project.EventSource, "PersistenceStateChanged"));
+            Assert.Equal(0, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntityModifiedName));
+            Assert.Equal(0, EventHandlers.Observers(UIManager.Instance.EventManager));
         }
 
         [Fact]
