@@ -757,12 +757,12 @@ namespace Melmedex.ExternalLoad.GUI
                         formatType = new Models.FormatType.BOOLFormat(listExternalLoadFileData.First());
                         break;
                     case Core.DataModel.FormatType.Cond:
+                    case Core.DataModel.FormatType.Coord:
+                    case Core.DataModel.FormatType.Surface:
                         formatType  = new CONDFormat(listExternalLoadFileData.First());
                         break;
                 }
 
-                // This throws if the stored format type matches none of the cases above, because
-                // formatType would then still be null on the first pass.
                 filePropertyRowList.Add(formatType.GetFilePropertyRowForType);
             }
             {

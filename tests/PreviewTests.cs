@@ -69,7 +69,7 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Contains($"Preview is not available. '{gone}' does not exist.", session.Run("show PreviewView"));
             session.Run("select Data 0,1");
             Assert.Contains("Multiple files - No Preview", session.Run("show PreviewView"));
-            session.Run("select Data 2");
+            Assert.Equal(string.Empty, session.Run("select Data 2"));
             Assert.DoesNotContain("0: ", session.Run("show PreviewView"));
             string cdb = session.AddFile("m.cdb", "/PREP7\n");
             session.Run("select Data 1");
