@@ -886,7 +886,7 @@ namespace Melmedex.ExternalLoad.GUI
                     bool wasException = false;
                     var materialData = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "MaterialFieldData", ref wasException);
 
-                    typeConvertedValue = new TableCellInfo(materialData, false, 1, 1);
+                    typeConvertedValue = new TableCellInfo(wasException ? (object)string.Empty : materialData, false, 1, 1);
                     break;
                 case 2:
                     typeConvertedValue = new TableCellInfo(string.Empty, true, 1, 1);

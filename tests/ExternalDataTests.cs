@@ -156,8 +156,11 @@ namespace Melmedex.ExternalLoad.Tests
             session.AddFile("b.csv", "1;2\n3,4\n");
             session.Run("select Data 0");
             session.SetProperty("Start Import At Line", "2");
+            session.SetProperty("Material Field Data", "True");
             session.Run("select Data 0,1");
-            Assert.Contains("Start Import At Line* |  |", session.Run("show Property"));
+            string mixed = session.Run("show Property");
+            Assert.Contains("Start Import At Line* |  |", mixed);
+            Assert.Contains("Material Field Data* |  |", mixed);
 
             foreach ((string label, string value) in new[] { ("Delimiter Type", "Semicolon"), ("Start Import At Line", "1"), ("Dimension", "2D"),
                 ("Length Unit", "mm"), ("Coordinate System Type", "Cylindrical"), ("Origin X", "5"), ("Theta XY", "180") })
