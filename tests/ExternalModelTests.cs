@@ -105,20 +105,22 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void SupportingFilesOfAnAbaqusFileAreAddedReplacedRenamedAndDescribed()
         {
-            string inp = NewFile("part.inp"), first = NewFile("materials.inp"), second = NewFile("materials2.inp");
+            string inp = NewFile("part.inp"), first = NewFile("materials.inp"), second = NewFile("materials2.inp"), third = NewFile("materials3.inp");
             OpenModel(inp);
 
             Run($"dialog {first}", "button Data 1 0", "click 0");
             Assert.Contains($"{first} | * [...] | File2", Line(Run("show Data"), 1));
             Run($"dialog {second}", "button Data 1 0", "click 0");
             Assert.Contains($"{second} | * [...] | File2", Line(Run("show Data"), 1));
+            Run($"dialog {third}", "button Data 2 0", "click 0");
 
             // Identifiers are unique across the files and supporting files of the model.
-            Assert.Equal("refused\n", Run("set Data 1 1 File1"));
-            Assert.Equal(string.Empty, Run("set Data 1 1 Materials", "set Data 1 2 Material cards"));
+            Assert.Equal("refused\n", Run("set Data 2 1 File1"));
+            Assert.Equal(string.Empty, Run("set Data 2 1 Materials", "set Data 2 2 Material cards"));
             string data = Run("show Data");
-            Assert.Contains($"{second} | * [...] | Materials | Material cards", Line(data, 1));
-            Assert.Contains("Click here to add a supporting file", Line(data, 2));
+            Assert.Contains($"{second} | * [...] | File2 | ", Line(data, 1));
+            Assert.Contains($"{third} | * [...] | Materials | Material cards", Line(data, 2));
+            Assert.Contains("Click here to add a supporting file", Line(data, 3));
         }
 
         [Fact]

@@ -1081,9 +1081,8 @@ namespace Melmedex.ExternalModel.GUI
                 default:
                     var fileDataProperty = CommonHelper.GetFileDataProperty(supportFileData);
                     // Identifier and description edits on a supporting-file row are applied to the
-                    // first supporting file of the parent file data's property. Which row was
-                    // edited does not change the target.
-                    var subFile = CommonHelper.GetSupportingFiles(fileDataProperty)[0];
+                    // supporting file of the edited row, found by the identifier its tag carries.
+                    var subFile = CommonHelper.GetSupportingFiles(fileDataProperty).First(s => DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, s, "FileIdentifier") == tag.FileIdentifier);
                     switch (tag.Column)
                     {
                         case FilesOutlineColumns.IdentifierColumn:
