@@ -370,6 +370,9 @@ namespace Melmedex.ExternalLoad.GUI
 				tag = (LoadTreeTag)cell.Tag;
 			}
 
+			if (tag == null)
+				return false;
+
 			// The add-file row is built with tags from the column-only LoadTreeTag constructor.
 			// Those tags route edits to HandleNewFileData.
 			if (tag.IsNewRow)
@@ -888,8 +891,8 @@ namespace Melmedex.ExternalLoad.GUI
 			bool isMaster = DataModelHelper.GetProperty<bool>(CurrentContext.AsQueryContext, fileData, nameof(FileDataProperties.Master));
 			bool isTraceFileFormatType = ExternalDataHelper.IsTraceFileFormatType(fileData);
 			TableCellInfo masterCell;
-			// Trace format files get a plain empty Master cell with no tag. An edit there
-			// therefore has no LoadTreeTag to route through SetCellData.
+			// Trace format files get a plain empty Master cell with no tag. SetCellData refuses
+			// an edit there, since it has no LoadTreeTag to route.
 			if (isTraceFileFormatType)
 			{
 				masterCell = new TableCellInfo(string.Empty);
