@@ -757,12 +757,12 @@ namespace Melmedex.ExternalLoad.GUI
                         formatType = new Models.FormatType.BOOLFormat(listExternalLoadFileData.First());
                         break;
                     case Core.DataModel.FormatType.Cond:
+                    case Core.DataModel.FormatType.Coord:
+                    case Core.DataModel.FormatType.Surface:
                         formatType  = new CONDFormat(listExternalLoadFileData.First());
                         break;
                 }
 
-                // This throws if the stored format type matches none of the cases above, because
-                // formatType would then still be null on the first pass.
                 filePropertyRowList.Add(formatType.GetFilePropertyRowForType);
             }
             {
@@ -886,7 +886,7 @@ namespace Melmedex.ExternalLoad.GUI
                     bool wasException = false;
                     var materialData = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "MaterialFieldData", ref wasException);
 
-                    typeConvertedValue = new TableCellInfo(materialData, false, 1, 1);
+                    typeConvertedValue = new TableCellInfo(wasException ? (object)string.Empty : materialData, false, 1, 1);
                     break;
                 case 2:
                     typeConvertedValue = new TableCellInfo(string.Empty, true, 1, 1);
