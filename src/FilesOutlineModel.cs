@@ -371,7 +371,9 @@ namespace Melmedex.ExternalLoad.GUI
 			}
 
 			if (tag == null)
+			{
 				return false;
+			}
 
 			// The add-file row is built with tags from the column-only LoadTreeTag constructor.
 			// Those tags route edits to HandleNewFileData.
