@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Melmedex.Addins.Infrastructure.Events;
 using Melmedex.Core.Commands;
 using Melmedex.ExternalLoad.Example;
@@ -67,19 +68,28 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void DesignPointLayoutResetAndCloseDetachReattachAndRemoveTheModels()
         {
-            host.Run("system load Inlet");
-            host.Run("edit A");
-            host.Run("system load Outlet");
-            host.Run("edit B");
+            string folder = Directory.CreateTempSubdirectory("host-").FullName;
+            foreach ((string name, string cell) in new[] { ("Inlet", "A"), ("Outlet", "B") })
+            {
+                host.Run("system load " + name);
+                host.Run("edit " + cell);
+                string file = Path.Combine(folder, name + ".csv");
+                File.WriteAllText(file, "1,2\n");
+                host.Run($"set Data 0 -1 {file}");
+                host.Run("select Data 0");
+            }
 
             host.Run("layout Project");
             Assert.Null(ModelOf("Data"));
             host.Run("reset");
             Assert.Null(ModelOf("Data"));
 
-            // The first tab of the layout comes forward with its own system.
+            // The first tab of the layout comes forward with its own system and its selected file.
             host.Run("layout ExternalLoadWorkpage");
             Assert.StartsWith("Data: Schematic A : Inlet", host.Run("show Data"));
+            Assert.StartsWith($"Property: File - {Path.Combine(folder, "Inlet.csv")}\n", host.Run("show Property"));
+            Assert.StartsWith($"Preview of: File - {Path.Combine(folder, "Inlet.csv")}\n", host.Run("show PreviewView"));
+            Directory.Delete(folder, true);
             host.Run("select ProjectSchematic Z");
             host.Run("designpoint");
             Assert.StartsWith("Data: Schematic A : Inlet", host.Run("show Data"));

@@ -87,17 +87,18 @@ namespace Melmedex.UI.Workspaces
         }
 
         /// <summary>
-        /// Saves the views' state on the current tab, makes the tab current and restores its views (the
-        /// selections are announced before the events).
+        /// Saves the views' state on the current tab, makes the tab current and restores its views: the
+        /// schematic before the events, every other view after them, when the tab's models listen.
         /// </summary>
         private void Activate(TabContext tab)
         {
             UIManager ui = UIManager.Instance;
             SaveCurrentTab();
             CurrentTab = tab;
-            RestoreCurrentTab();
+            RestoreCurrentTab(true);
             ui.EventManager.Publish(new ActiveLayoutChangedEvent(this, tab.AssociatedLayout));
             ui.EventManager.Publish(new ActiveTabContextChangedEvent(tab, GetView("TabContext")));
+            RestoreCurrentTab(false);
         }
 
         /// <summary>Keeps each view's selection, and the saved context of the model it shows, for the current tab.</summary>
@@ -115,11 +116,14 @@ namespace Melmedex.UI.Workspaces
         /// Gives each view what it had on the current tab: the schematic selects the tab's own system (a
         /// tab without one gets its saved selection), every other view its selection on that tab, or none;
         /// a shown model gets its saved context back. Each selection is announced, the schematic's first.
+        /// Restores the schematic alone, the other views alone, or (null) all of them.
         /// </summary>
-        internal void RestoreCurrentTab()
+        internal void RestoreCurrentTab(bool? schematic = null)
         {
             foreach (View view in views.OrderBy(v => v.Name != "ProjectSchematic").ToList())
             {
+                if (schematic.HasValue && schematic.Value != (view.Name == "ProjectSchematic"))
+                    continue;
                 CurrentTab.SavedViews.TryGetValue(view.Name, out (List<object> Selection, Dictionary<string, object> Context) saved);
                 if (saved.Context != null)
                     (view as TableView)?.TableModel?.RestoreSavedContext(view, saved.Context);
