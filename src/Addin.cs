@@ -58,8 +58,8 @@ namespace Melmedex.ExternalLoad.GUI
 
         internal static ImageLibrary ImageLibrary;
         /// <summary>
-        /// Built lazily on first access. The final check throws InvalidDataException when the
-        /// directory three levels up is missing, even if images were found two levels up.
+        /// Built lazily on first access. Throws InvalidDataException when neither the directory two
+        /// levels up nor the one three levels up exists.
         /// </summary>
         internal static ImageLibrary Images
         {
@@ -84,7 +84,7 @@ namespace Melmedex.ExternalLoad.GUI
                     imagesDirectory = assemblyDir + "/../../../Images";
                     if (Directory.Exists(imagesDirectory))
                         ImageLibrary.AddImagesFromDirectory(imagesDirectory);
-                    else
+                    else if (!Directory.Exists(assemblyDir + "/../../Images"))
                         throw new InvalidDataException("Framework image directory does not exist");
                 }
 
@@ -614,13 +614,14 @@ namespace Melmedex.ExternalLoad.GUI
                 && properties.Contains("DisplayText")
                 && UIManager.IsRunningInteractively)
             {
-                // Containers are matched to the renamed system by identifier name. The first match
-                // retitles every open workspace, and the loop stops there.
+                // Containers are matched to the renamed system by identifier name; a container
+                // that no system owns is passed over. The first match retitles every open
+                // workspace, and the loop stops there.
                 foreach (DataContainerReference dcr in
                     CurrentContext.AsQueryContext.Project.GetContainersByType(ModelSubLayout))
                 {
                     DataReference dataRef2 = GetSystemForContainer(CurrentContext.AsQueryContext, dcr);
-                    if (dataRef.DataIdentifier.Name == dataRef2.DataIdentifier.Name)
+                    if (dataRef2 != null && dataRef.DataIdentifier.Name == dataRef2.DataIdentifier.Name)
                     {
                         IEnumerable<Workspace> workspaces = UIManager.Instance.AllWorkspaces;
                         foreach (Workspace workspace in workspaces)
@@ -636,7 +637,7 @@ namespace Melmedex.ExternalLoad.GUI
                    CurrentContext.AsQueryContext.Project.GetContainersByType(SubLayout))
                 {
                     DataReference dataRef2 = GetSystemForContainer(CurrentContext.AsQueryContext, dcr);
-                    if (dataRef.DataIdentifier.Name == dataRef2.DataIdentifier.Name)
+                    if (dataRef2 != null && dataRef.DataIdentifier.Name == dataRef2.DataIdentifier.Name)
                     {
                         IEnumerable<Workspace> workspaces = UIManager.Instance.AllWorkspaces;
                         foreach (Workspace workspace in workspaces)
@@ -1286,8 +1287,7 @@ namespace Melmedex.ExternalLoad.GUI
                 return;
             }
 
-            // Both branches end editing, so a layout change detaches the models whatever the new
-            // layout is. Editing resumes through the tab context handler.
+            // Leaving the workpage detaches the models; coming to it attaches them.
             if (activeLayoutChangedEvent.NewLayout != ExternalLoadWorkpage)
             {
                 View projectSchematicView = workspace.GetView("ProjectSchematic", true);
@@ -1302,7 +1302,7 @@ namespace Melmedex.ExternalLoad.GUI
                 View projectSchematicView = workspace.GetView("ProjectSchematic", true);
                 if (projectSchematicView != null)
                 {
-                    EndEditing(projectSchematicView);
+                    StartEditing(projectSchematicView);
                 }
             }
         }

@@ -402,16 +402,15 @@ namespace Melmedex.ExternalLoad.GUI
 
 		internal void StartEventListening()
 		{
-			// The subscription check keeps a repeated start from registering this observer twice.
-			// The framework event handlers below have no such guard, so StartEventListening and
-			// StopEventListening calls must stay paired.
+			// The subscription check keeps a repeated start from registering this observer, or the
+			// framework event handlers, twice.
 			if (UIManager.Instance.EventManager.IsObserverSubscribed(this) == false)
 			{
 				UIManager.Instance.EventManager.Subscribe(this);
-			}
 
-			FrameworkEvents.Instance.EntityModified += this.InstanceEntityModified;
-			FrameworkEvents.Instance.EntitiesDeleted += this.InstanceEntitiesDeleted;
+				FrameworkEvents.Instance.EntityModified += this.InstanceEntityModified;
+				FrameworkEvents.Instance.EntitiesDeleted += this.InstanceEntitiesDeleted;
+			}
 		}
 
 		internal void StopEventListening()

@@ -506,12 +506,12 @@ namespace Melmedex.ExternalLoad.GUI
             if (!UIManager.Instance.EventManager.IsObserverSubscribed(this))
             {
                 UIManager.Instance.EventManager.Subscribe(this);
-            }
 
-            // ProjectReplaced is wired here so that a replaced project resets the selection lists.
-            FrameworkEvents.Instance.EntityModified += InstanceEntityModified;
-            FrameworkEvents.Instance.EntitiesDeleted += Instance_EntitiesDeleted;
-            FrameworkEvents.Instance.ProjectReplaced += Instance_ProjectReplaced;
+                // ProjectReplaced is wired here so that a replaced project resets the selection lists.
+                FrameworkEvents.Instance.EntityModified += InstanceEntityModified;
+                FrameworkEvents.Instance.EntitiesDeleted += Instance_EntitiesDeleted;
+                FrameworkEvents.Instance.ProjectReplaced += Instance_ProjectReplaced;
+            }
         }
 
         internal void StopEventListening()
@@ -523,7 +523,7 @@ namespace Melmedex.ExternalLoad.GUI
 
             FrameworkEvents.Instance.EntityModified -= InstanceEntityModified;
             FrameworkEvents.Instance.EntitiesDeleted -= Instance_EntitiesDeleted;
-
+            FrameworkEvents.Instance.ProjectReplaced -= Instance_ProjectReplaced;
         }
 
         internal void TriggerUpdate()

@@ -474,17 +474,16 @@ namespace Melmedex.ExternalLoad.GUI
 		/// </summary>
 		internal void StartEventListening()
 		{
-			// The subscribe check keeps the observer from being registered twice. The framework
-			// event handlers have no such check, so each extra Start call adds another set of
-			// handlers, and one Stop removes only one set.
+			// The subscribe check keeps the observer and the framework event handlers from being
+			// registered twice, so one Stop removes them all.
 			if (!UIManager.Instance.EventManager.IsObserverSubscribed(this))
 			{
 				UIManager.Instance.EventManager.Subscribe(this);
-			}
 
-			FrameworkEvents.Instance.EntitiesCreated += this.InstanceOnEntitiesCreated;
-			FrameworkEvents.Instance.EntityModified += this.InstanceEntityModified;
-			FrameworkEvents.Instance.EntitiesDeleted += this.InstanceEntitiesDeleted;
+				FrameworkEvents.Instance.EntitiesCreated += this.InstanceOnEntitiesCreated;
+				FrameworkEvents.Instance.EntityModified += this.InstanceEntityModified;
+				FrameworkEvents.Instance.EntitiesDeleted += this.InstanceEntitiesDeleted;
+			}
 		}
 
 		/// <summary>
@@ -964,7 +963,7 @@ namespace Melmedex.ExternalLoad.GUI
 			{
 				return false;
 			}
-			AddDataFile.InvokeAndWait(CurrentContext.AsCommandContext, this.setupContainerReference, value);
+			this.AddDataFiles(new[] { value });
 
 			this.NewFileAdded = true;
 			this.TriggerUpdate();
@@ -1031,8 +1030,7 @@ namespace Melmedex.ExternalLoad.GUI
 						return false;
 					}
 
-					ModifyFileData.InvokeAndWait
-						(CurrentContext.AsCommandContext, tag.FileData, value);
+					ChangeFileData(tag.FileData, value);
 
 					this.TriggerUpdate();
 					return true;
@@ -1068,11 +1066,10 @@ namespace Melmedex.ExternalLoad.GUI
 			List<DataReference> filesData = this.GetFilesData();
 			if (filesData != null)
 			{
-				// Row 0 of the sorted table is not a file, so the file index is row minus one;
-				// with rows 1 to 3 holding files, row 1 maps to FilesData[0]. ElementAtOrDefault
-				// returns null for an index past the end or below zero, and Compare treats null as
-				// not a master.
-				return filesData.ElementAtOrDefault(row - 1);
+				// The file rows come first, in FilesData order, so row 0 maps to FilesData[0].
+				// ElementAtOrDefault returns null for the add-file row past the end, and Compare
+				// treats null as not a master.
+				return filesData.ElementAtOrDefault(row);
 			}
 
 			return null;

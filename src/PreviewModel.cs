@@ -473,16 +473,15 @@ namespace Melmedex.ExternalLoad.GUI
         /// </summary>
         internal void StartEventListening()
         {
-            // The subscription check keeps repeated starts from subscribing twice to UI events.
+            // The subscription check keeps repeated starts from subscribing twice to UI events
+            // and to the framework events.
             if (!UIManager.Instance.EventManager.IsObserverSubscribed(this))
             {
                 UIManager.Instance.EventManager.Subscribe(this);
-            }
 
-            // The framework event handlers are added on every call, so each StartEventListening
-            // call needs its own StopEventListening call.
-            FrameworkEvents.Instance.EntityModified += this.InstanceEntityModified;
-            FrameworkEvents.Instance.EntitiesDeleted += this.InstanceEntitiesDeleted;
+                FrameworkEvents.Instance.EntityModified += this.InstanceEntityModified;
+                FrameworkEvents.Instance.EntitiesDeleted += this.InstanceEntitiesDeleted;
+            }
         }
 
         /// <summary>
@@ -572,7 +571,7 @@ namespace Melmedex.ExternalLoad.GUI
                 fileLocation = Message.Format("Multiple files - No Preview");
             }
 
-            previewView.TableModel.Label = string.Format(CultureInfo.CurrentCulture, Message.Format("File - {0}", fileLocation));
+            previewView.TableModel.Label = string.Format(CultureInfo.CurrentCulture, Message.Format("File - {0}"), fileLocation);
         }
 
         private void InstanceEntityModified(object sender, FrameworkEventArgs e)
@@ -587,7 +586,11 @@ namespace Melmedex.ExternalLoad.GUI
             IList<string> modifiedProperties = (IList<string>)e.EventInformation.GetData("Properties");
             bool refresh = false;
 
-            if ((modifiedEntity.Type == "ExternalLoadFileDataProperty") || (modifiedEntity.Type == "ExternalModelFileDataProperty"))
+            if ((modifiedEntity.Type == "ExternalModelFileDataProperty") && modifiedProperties.Contains("UnitSystem")) 
+            {
+                refresh = true;
+            }
+            else if ((modifiedEntity.Type == "ExternalLoadFileDataProperty") || (modifiedEntity.Type == "ExternalModelFileDataProperty"))
             {
                 // Only the settings that change how the file is split or labelled refresh the
                 // preview; other property edits are ignored.
@@ -612,10 +615,6 @@ namespace Melmedex.ExternalLoad.GUI
                 {
                     refresh = true;
                 }
-            }
-            else if ((modifiedEntity.Type == "ExternalModelFileDataProperty") && modifiedProperties.Contains("UnitSystem")) 
-            {
-                refresh = true;
             }
 
             if (refresh)

@@ -111,6 +111,15 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Contains("| File2 |", LoadSession.Line(shown, 1));
             Assert.Contains("Click here to add a file", LoadSession.Line(shown, 2));
 
+            // A file of another design point's folder is refused, as a new file or over a file.
+            DesignPointService.ProjectDirectory = session.Folder;
+            session.Run("designpoint");
+            Directory.CreateDirectory(DesignPointService.GetDesignPointDirectory("dp0"));
+            string old = session.Write(Path.Combine("dp0", "old.csv"), "5,6\n");
+            Assert.StartsWith("error: Files from non-current design point locations", session.Run($"set Data 2 -1 {old}"));
+            Assert.StartsWith("error: Files from non-current design point locations", session.Run($"set Data 0 -1 {old}"));
+            Assert.Equal(shown, session.Run("show Data"));
+
             File.Delete(b);
             session.Run("set Data 0 3 redraw");
             Assert.Contains("(red)", LoadSession.Line(session.Run("show Data"), 1));

@@ -5,6 +5,7 @@ using Melmedex.Core.Commands;
 using Melmedex.ExternalLoad.Example;
 using Melmedex.UI;
 using Melmedex.UI.Views;
+using Melmedex.UI.Workspaces;
 using Xunit;
 
 namespace Melmedex.ExternalLoad.Tests
@@ -59,6 +60,8 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void RenamingTheSystemRetitlesItsTab()
         {
+            // A setup container that no system owns is passed over.
+            CurrentContext.AsCommandContext.Project.CreateContainer("Melmedex.ExternalLoad.Core.Addin:ExternalLoadSetup");
             host.Run("system load Loads");
             host.Run("edit A");
             host.Run("rename A Other");
@@ -97,6 +100,24 @@ namespace Melmedex.ExternalLoad.Tests
             host.Run("close");
             Assert.Null(ModelOf("Data"));
             Assert.NotNull(UIManager.Instance.GetActiveWorkspace().GetView("PreviewView"));
+        }
+
+        [Fact]
+        public void ComingToTheWorkpageLayoutAttachesTheModelsAndTheyListenOnce()
+        {
+            int before = EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName);
+            host.Run("system load Loads");
+            host.Run("edit A");
+            host.Run("layout Project");
+            host.Run("layout ExternalLoadWorkpage");
+            Assert.Equal(before + 1, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));
+
+            // The layout change alone, as on startup on the workpage, attaches the models.
+            Workspace workspace = UIManager.Instance.GetActiveWorkspace();
+            Melmedex.ExternalLoad.GUI.Addin.EndEditing(workspace.GetView("ProjectSchematic"));
+            Assert.Null(ModelOf("Data"));
+            UIManager.Instance.EventManager.Publish(new ActiveLayoutChangedEvent(workspace, "ExternalLoadWorkpage"));
+            Assert.IsType<Melmedex.ExternalLoad.GUI.FilesOutlineModel>(ModelOf("Data"));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace Melmedex.ExternalLoad.Tests
         public void PreviewSplitsTheFirstLinesAndFollowsDelimiterAndStartLine()
         {
             using LoadSession session = new LoadSession();
-            string path = session.AddFile("a.csv", "1,2;3\n4,5;6\n");
+            string path = session.AddFile("a{1}.csv", "1,2;3\n4,5;6\n");
             session.Run("select Data 0");
             string shown = session.Run("show PreviewView");
             Assert.Contains($"File - {path}", shown);

@@ -121,9 +121,11 @@ namespace Melmedex.ExternalLoad.GUI.Common
             DialogResult diagResult = FileDialog.ShowOpenDialog( parent, directory, selectionFilter, lastUsedExtensionIdx, out filePath, out lastUsedExtensionIdx );
             try
             {
-                // Runs even when the dialog is cancelled. An empty path resets the remembered
-                // folder to an empty string.
-                RememberSettings( filePath, lastUsedExtensionIdx );
+                // A cancelled dialog leaves the remembered folder and filter as they were.
+                if( !string.IsNullOrEmpty( filePath ) )
+                {
+                    RememberSettings( filePath, lastUsedExtensionIdx );
+                }
             }
             catch( Exception ex )
             {
@@ -156,9 +158,8 @@ namespace Melmedex.ExternalLoad.GUI.Common
                     nodeExtensionFilter.Append( "*" + formattedExtension + extensionSeperator );
                     temp4.Append( "*" + formattedExtension + ";" );
 
-                    // This substring check on the combined pattern list can drop an extension that
-                    // already appears inside a longer one.
-                    if( !temp3.ToString().Contains( formattedExtension ) )
+                    // The whole pattern is looked for, so an extension inside a longer one is kept.
+                    if( !temp3.ToString().Contains( "*" + formattedExtension + ";" ) )
                     {
                         temp3.Append( "*" + formattedExtension + ";" );
                     }

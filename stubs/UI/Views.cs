@@ -175,10 +175,10 @@ namespace Melmedex.UI.Views
                     groups.Add(new List<Line>());
                 groups[groups.Count - 1].Add(line);
             }
-            // The grid numbers rows from 1 (row 0 is its header).
+            // The grid passes the top-level rows' indexes, from 0, in the order the model gave them.
             Comparison<int> compare = (a, b) =>
             {
-                int result = tableModel.CompareRows(a + 1, b + 1, columns[sortColumn].Index,
+                int result = tableModel.CompareRows(a, b, columns[sortColumn].Index,
                     groups[a][0].Cells[sortColumn]?.DisplayText, groups[b][0].Cells[sortColumn]?.DisplayText);
                 return sortDescending ? -result : result;
             };
