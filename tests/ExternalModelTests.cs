@@ -60,7 +60,7 @@ namespace Melmedex.ExternalLoad.Tests
         [Fact]
         public void EditOpensTheExternalModelWorkpageWithItsModels()
         {
-            string file = NewFile("a.inp");
+            string file = NewFile("a{1}.inp");
             OpenModel(file);
             Run("select Data 0");
             Assert.Equal("B\n", Run("system model Other"));
@@ -101,6 +101,15 @@ namespace Melmedex.ExternalLoad.Tests
             Run("set Data 0 1 Base", "set Data 0 2 Base mesh");
             Assert.Contains($"{bdf} | * [...] | Base | Base mesh", Line(Run("show Data"), 0));
 
+            // A file of another design point's folder is refused, as a new file or over a file.
+            Melmedex.Core.Services.DesignPointService.ProjectDirectory = folder;
+            Run("designpoint");
+            Directory.CreateDirectory(Path.Combine(folder, "dp0"));
+            string old = NewFile(Path.Combine("dp0", "old.inp"));
+            Assert.StartsWith("error: Files from non-current design point locations", Run($"set Data 3 -1 {old}"));
+            Assert.StartsWith("error: Files from non-current design point locations", Run($"set Data 0 -1 {old}"));
+            Assert.DoesNotContain(old, Run("show Data"));
+
             // A file row may be cut; the "add a file" row only copied.
             TableView view = (TableView)UIManager.Instance.GetActiveWorkspace().GetView("Data");
             Run("select Data 0");
@@ -128,6 +137,12 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.Contains($"{second} | * [...] | File2 | ", Line(data, 1));
             Assert.Contains($"{third} | * [...] | Materials | Material cards", Line(data, 2));
             Assert.Contains("Click here to add a supporting file", Line(data, 3));
+
+            // The add row's identifier and description take no edit.
+            var model = (Melmedex.ExternalModel.GUI.FilesOutlineModel)((TableView)UIManager.Instance.GetActiveWorkspace().GetView("Data")).TableModel;
+            TreeNodeInfo addRow = model.GetChildren(model.GetChildren(null).First()).Last();
+            Assert.False(model.SetCellData(addRow, 1, "Extra"));
+            Assert.False(model.SetCellData(addRow, 2, "Extra"));
         }
 
         [Fact]
@@ -238,6 +253,8 @@ namespace Melmedex.ExternalLoad.Tests
 
             File.Delete(cdb);
             Run("layout Project", "edit A");
+            // Hooked again after the file was typed in, the outline focuses the file's row.
+            Assert.Equal(0, ((TableView)UIManager.Instance.GetActiveWorkspace().GetView("Data")).TableModel.UIState.FocusedRow);
             Assert.Contains("(red)", Line(Run("show Data"), 0));
             Assert.Contains("A: Parts [ExternalModelSetup] AttentionRequired", Run("show schematic"));
         }
@@ -246,12 +263,14 @@ namespace Melmedex.ExternalLoad.Tests
         public void LeavingTheWorkpageUnhooksTheModelsAndStopsTheirListening()
         {
             int before = EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName);
+            int deletedBefore = EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesDeletedName);
             OpenModel();
             Assert.Equal(before + 1, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));
 
             Run("layout Project");
             Assert.Equal("Data: \n", Run("show Data"));
             Assert.Equal(before, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));
+            Assert.Equal(deletedBefore, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesDeletedName));
 
             Run("edit A", "close");
             Assert.Equal(before, EventHandlers.Count(FrameworkEvents.Instance, FrameworkEvents.EntitiesCreatedName));

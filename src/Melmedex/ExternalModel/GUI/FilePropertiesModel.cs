@@ -579,7 +579,7 @@ namespace Melmedex.ExternalModel.GUI
                 location = Message.Format("Multiple files - Applies to selected files");
             }
 
-            ((TableView)propertyView).TableModel.Label = string.Format(CultureInfo.CurrentCulture, Message.Format("File - {0}", location));
+            ((TableView)propertyView).TableModel.Label = string.Format(CultureInfo.CurrentCulture, Message.Format("File - {0}"), location);
         }
 
         /// <summary>
@@ -1429,8 +1429,8 @@ namespace Melmedex.ExternalModel.GUI
             {
                 var nodeOffset = 0;
                 // Offsets are parsed with the invariant culture and shown with the invariant
-                // culture in FillNodeOffset, so the text round-trips.
-                if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out nodeOffset))
+                // culture in FillNodeOffset, so the text round-trips. An offset may not be less than zero.
+                if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out nodeOffset) || nodeOffset < 0)
                 {
                     return false;
                 }
@@ -1454,7 +1454,7 @@ namespace Melmedex.ExternalModel.GUI
             if (column.Index == (int)FilePropertiesColumn.ValueColumn)
             {
                 var elementOffset = 0;
-                if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out elementOffset))
+                if (!int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out elementOffset) || elementOffset < 0)
                 {
                     return false;
                 }
@@ -2279,9 +2279,9 @@ namespace Melmedex.ExternalModel.GUI
                 return;
             }
 
-            DataReference reference = deleted.First();
-            // Only the first deleted entity is checked, and it must share a container with the
-            // first selected file before the table refreshes.
+            DataReference reference = deleted.FirstOrDefault(d => d.Container == this.listExternalLoadFileData[0].Container && d.Type == "ExternalModelFileData") ?? deleted.First();
+            // A file data sharing a container with the first selected file, anywhere in the set,
+            // refreshes the table.
             if (reference.Container != this.listExternalLoadFileData[0].Container)
             {
                 return;

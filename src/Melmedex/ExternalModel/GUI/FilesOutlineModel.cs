@@ -196,14 +196,6 @@ namespace Melmedex.ExternalModel.GUI
             SetSupportFileBackgroundColor(identifierCell, true);
             newNode.Cells.Add(identifierCell);
 
-            TableCellInfo readOnlyCell = new TableCellInfo(string.Empty, true)
-            {
-                BackColor = TableView.ReadOnlyCellColor,
-                Tag = null
-            };
-            SetSupportFileBackgroundColor(readOnlyCell, true);
-            newNode.Cells.Add(readOnlyCell);
-
             TableCellInfo descriptionCell = new TableCellInfo(
                 sDescription, 
                 true)
@@ -250,6 +242,7 @@ namespace Melmedex.ExternalModel.GUI
             // data's container, each time the rows are rebuilt.
             if (!File.Exists(sDataModelLocation))
             {
+                isValid = false;
                 // Notify server that file is invalid.
                 SetState.InvokeAndWait(fileData.Container);
             }
@@ -363,12 +356,13 @@ namespace Melmedex.ExternalModel.GUI
 
         public override Column.ColumnFilter FilterOption(int columnIndex)
         {
-            // Filtering is enabled for indices 0, 2 and 4 only. All other indices return None.
+            // Filtering is enabled for indices 0, 2 and 3 only, as GetColumns declares. All other
+            // indices return None.
             switch (columnIndex)
             {
                 case 0:
                 case 2:
-                case 4:
+                case 3:
                     return Column.ColumnFilter.Everywhere;
                 default:
                     return Column.ColumnFilter.None;
@@ -395,8 +389,7 @@ namespace Melmedex.ExternalModel.GUI
             }
             else
             {
-                // Cell tags can be null, as on the read-only cell of the new supporting-file row.
-                // This cast then gives null, and the next line dereferences it.
+                // Every cell of this model's rows carries a tag.
                 TableCellInfo cell = node.Cells[index];
                 tag = (ModelTreeTag)cell.Tag;
             }
@@ -482,11 +475,6 @@ namespace Melmedex.ExternalModel.GUI
         {
             // Register for units changed events
             UIManager.Instance.EventManager.Subscribe(this);
-
-            // StartEventListening attaches InstanceEntitiesDeleted as well. Once both have run,
-            // the handler fires twice per delete event until StopEventListening detaches one of
-            // them.
-            FrameworkEvents.Instance.EntitiesDeleted += InstanceEntitiesDeleted;
         }
 
         /// <summary>
@@ -655,7 +643,9 @@ namespace Melmedex.ExternalModel.GUI
                 this.setupContainerReference == (DataContainerReference)null)
                 return false;
 
-            AddDataFile.InvokeAndWait(CurrentContext.AsCommandContext, this.setupContainerReference, value);
+            // The new file takes the place of the "add a file" row, the last row.
+            this.newFileRow = this.GetRows().Count;
+            this.AddDataFiles(new[] { value });
 
             // This flag is read and cleared by AdjustSavedUIState to move focus after the add.
             this.NewFileAdded = true;
@@ -682,7 +672,7 @@ namespace Melmedex.ExternalModel.GUI
                         this.setupContainerReference == (DataContainerReference)null)
                         return false;
 
-                    ModifyFileData.InvokeAndWait(CurrentContext.AsCommandContext, tag.FileData, value);
+                    this.ChangeFileData(tag.FileData, value);
 
                     this.TriggerUpdate();
 
@@ -832,9 +822,9 @@ namespace Melmedex.ExternalModel.GUI
                 return;
             }
 
-            // Only the first deleted entity is checked for container and type. The rest of the set
-            // is assumed to match it.
-            DataReference firstEntity = deletedEntities.First();
+            // A file data of this setup anywhere in the set refreshes the table; otherwise the
+            // first deleted entity fails the checks below.
+            DataReference firstEntity = deletedEntities.FirstOrDefault(d => d.Container == this.setupContainerReference && d.Type == "ExternalModelFileData") ?? deletedEntities.First();
             if (firstEntity.Container != this.setupContainerReference)
             {
                 return;
@@ -1019,8 +1009,8 @@ namespace Melmedex.ExternalModel.GUI
             }
 
             TableViewUIState uiState = this.UIState as TableViewUIState;
-            // The focused cell is set one row above newFileRow, in the tree column. NewFileAdded
-            // is cleared right after, so this happens once per added file.
+            // The focused cell is the added file's row, one above newFileRow, in the tree column.
+            // NewFileAdded is cleared right after, so this happens once per added file.
             uiState.SetFocusedCell(this.newFileRow - 1, 0, null, null);
 
             this.NewFileAdded = false;
@@ -1079,6 +1069,12 @@ namespace Melmedex.ExternalModel.GUI
                     return true;
 
                 default:
+                    // The add row has no supporting file of its own to rename or describe.
+                    if (!tag.IsSet)
+                    {
+                        return false;
+                    }
+
                     var fileDataProperty = CommonHelper.GetFileDataProperty(supportFileData);
                     // Identifier and description edits on a supporting-file row are applied to the
                     // supporting file of the edited row, found by the identifier its tag carries.
