@@ -1298,10 +1298,12 @@ namespace Melmedex.ExternalLoad.GUI
             }
             else
             {
-                // On startup, may be on correct layout already
+                // On startup, may be on correct layout already. The views are bound afresh, so
+                // the Data view takes the current tab's title.
                 View projectSchematicView = workspace.GetView("ProjectSchematic", true);
                 if (projectSchematicView != null)
                 {
+                    EndEditing(projectSchematicView);
                     StartEditing(projectSchematicView);
                 }
             }

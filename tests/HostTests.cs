@@ -55,6 +55,13 @@ namespace Melmedex.ExternalLoad.Tests
             Assert.IsType<Melmedex.ExternalLoad.GUI.DataSpecificationModel>(ModelOf("TabularDataView"));
             Assert.IsType<Melmedex.ExternalLoad.GUI.PreviewModel>(ModelOf("PreviewView"));
             Assert.Contains("A:Loads", host.Run("show tabs"));
+
+            // Switching straight between two open tabs shows each tab's own title.
+            host.Run("system load Other");
+            host.Run("edit B");
+            Assert.StartsWith("Data: Schematic B : Other", host.Run("show Data"));
+            host.Run("edit A");
+            Assert.StartsWith("Data: Schematic A : Loads", host.Run("show Data"));
         }
 
         [Fact]
