@@ -152,8 +152,8 @@ namespace Melmedex.ExternalLoad.GUI
 
             // Looks for an external load container first and falls back to an external model
             // container.
-            filesOutlineModel.SetupContainerReference = (DataContainerReference) GuiFilters.GetExternalLoadDataContainer(view) 
-                ?? (DataContainerReference) GuiFilters.GetExternalModelDataContainer(view);
+            filesOutlineModel.SetupContainerReference = GuiFilters.GetExternalLoadDataContainer(view) 
+                ?? GuiFilters.GetExternalModelDataContainer(view);
 
             if (filesOutlineModel.SetupContainerReference == null) 
                 return;
