@@ -510,13 +510,12 @@ namespace Melmedex.ExternalLoad.GUI
         {
             // Formats are folded into one int with bitwise OR, so the order of entries and any
             // repeats do not change the result.
-            bool hasProperty = false;
-            List<FormatType> formatTypes = PropertyHelper.GetFormatTypes(listExternalLoadFileDataProperty, ref hasProperty);
+            bool valuesAreDifferent = false;
+            List<FormatType> formatTypes = PropertyHelper.GetFormatTypes(listExternalLoadFileDataProperty, ref valuesAreDifferent);
 
             int selection = 0;
-            // When the helper reports no shared property value, the answer is false without
-            // looking at the formats.
-            if (!hasProperty)
+            // When the formats do not differ, the answer is false without looking at them.
+            if (!valuesAreDifferent)
             {
                 return false;
             }
@@ -581,13 +580,13 @@ namespace Melmedex.ExternalLoad.GUI
                 return false;
             }
 
-            bool hasProperty = false;
+            bool valuesAreDifferent = false;
             PropertyHelper.GetPropertyValue<string>(
                             listExternalLoadFileDataProperty,
                             "SectionName",
-                            ref hasProperty);
-            // The helper's hasProperty flag is the answer; the returned value itself is not used.
-            return hasProperty;
+                            ref valuesAreDifferent);
+            // Whether the section names differ is the answer; the returned value itself is not used.
+            return valuesAreDifferent;
 
         }
 
@@ -1435,13 +1434,13 @@ namespace Melmedex.ExternalLoad.GUI
             {
                 return false;
             }
-            bool hasProperty = false;
+            bool valuesAreDifferent = false;
             DimensionsType dimensionsType = PropertyHelper.GetPropertyValue<DimensionsType>(
                                                                    listOfExternaLoadFileDatarefs,
                                                                    "Dimensions",
-                                                                   ref hasProperty);
-            // Z is offered only when the helper does not set hasProperty and the value is Three.
-            if ((!hasProperty) && (dimensionsType==DimensionsType.Three))
+                                                                   ref valuesAreDifferent);
+            // Z is offered only when the files share one value and it is Three.
+            if ((!valuesAreDifferent) && (dimensionsType==DimensionsType.Three))
             {
                 canshowzcooridinate = true;
             }
@@ -1466,11 +1465,11 @@ namespace Melmedex.ExternalLoad.GUI
             IEnumerable<DataReference> listSelectedFileRefs =
                             selectedItems.Select(rowhelper => rowhelper.FileDataProperty);
 
-            bool hasProperty = false;
+            bool valuesAreDifferent = false;
             FormatType formatType = PropertyHelper.GetPropertyValue<FormatType>(
                                                         listSelectedFileRefs,
                                                         "FormatType",
-                                                        ref hasProperty);
+                                                        ref valuesAreDifferent);
 
             string quantity = ExternalDataHelper.GetQuantityType(selectedDataType);
 
@@ -1544,21 +1543,20 @@ namespace Melmedex.ExternalLoad.GUI
         }
 
         /// <summary>
-        /// Returns true only when the selected files report a single shared value, Cylindrical. The
-        /// hasProperty test rejects the selection when the helper sets that flag.
+        /// Returns true only when the selected files report a single shared value, Cylindrical.
         /// </summary>
         private static bool IsCoordinateSystemTypeCylindrical(IEnumerable<DataSpecificationModel.RowHelper> listRowHelpers)
         {
             IEnumerable<DataReference> listSelectedFileRefs =
                             listRowHelpers.Select(rowhelper => rowhelper.FileDataProperty);
 
-            bool hasProperty = false;
+            bool valuesAreDifferent = false;
             CoordinateSystemType coordinateSystem = PropertyHelper.GetPropertyValue<CoordinateSystemType>(
                                                         listSelectedFileRefs,
                                                         "CoordinateSystemType",
-                                                        ref hasProperty);
+                                                        ref valuesAreDifferent);
 
-            if (hasProperty || coordinateSystem != CoordinateSystemType.Cylindrical)
+            if (valuesAreDifferent || coordinateSystem != CoordinateSystemType.Cylindrical)
             {
                 return false;
             }
