@@ -619,8 +619,8 @@ namespace Melmedex.ExternalLoad.GUI
                 foreach (DataContainerReference dcr in
                     CurrentContext.AsQueryContext.Project.GetContainersByType(ModelSubLayout))
                 {
-                    DataReference dataRef2 = GetSystemForContainer(CurrentContext.AsQueryContext, dcr);
-                    if (dataRef2 != null && dataRef.DataIdentifier.Name == dataRef2.DataIdentifier.Name)
+                    DataReference containerSystemRef = GetSystemForContainer(CurrentContext.AsQueryContext, dcr);
+                    if (containerSystemRef != null && dataRef.DataIdentifier.Name == containerSystemRef.DataIdentifier.Name)
                     {
                         IEnumerable<Workspace> workspaces = UIManager.Instance.AllWorkspaces;
                         foreach (Workspace workspace in workspaces)
@@ -635,8 +635,8 @@ namespace Melmedex.ExternalLoad.GUI
                 foreach (DataContainerReference dcr in
                    CurrentContext.AsQueryContext.Project.GetContainersByType(SubLayout))
                 {
-                    DataReference dataRef2 = GetSystemForContainer(CurrentContext.AsQueryContext, dcr);
-                    if (dataRef2 != null && dataRef.DataIdentifier.Name == dataRef2.DataIdentifier.Name)
+                    DataReference containerSystemRef = GetSystemForContainer(CurrentContext.AsQueryContext, dcr);
+                    if (containerSystemRef != null && dataRef.DataIdentifier.Name == containerSystemRef.DataIdentifier.Name)
                     {
                         IEnumerable<Workspace> workspaces = UIManager.Instance.AllWorkspaces;
                         foreach (Workspace workspace in workspaces)
@@ -843,8 +843,8 @@ namespace Melmedex.ExternalLoad.GUI
         /// <param name="workspace"> Current workspace</param>
         private static void RemoveDataSpecificationModel(Workspace workspace)
         {
-            DataSpecificationModel outputFileModel = GetDataSpecificationModel(workspace);
-            if (outputFileModel == null)
+            DataSpecificationModel dataSpecificationModel = GetDataSpecificationModel(workspace);
+            if (dataSpecificationModel == null)
             {
                 return;
             }
@@ -938,13 +938,13 @@ namespace Melmedex.ExternalLoad.GUI
                 }
             }
 
-            FilePropertiesModel allFilesModel = GetFilePropertiesModel(workspace);
-            if (allFilesModel != null)
+            FilePropertiesModel filePropertiesModel = GetFilePropertiesModel(workspace);
+            if (filePropertiesModel != null)
             {
                 TableView filePropertiesView = workspace.GetView("Property", true) as TableView;
                 if (filePropertiesView != null)
                 {
-                    filePropertiesView.UnhookViewModel(allFilesModel);
+                    filePropertiesView.UnhookViewModel(filePropertiesModel);
                 }
             }
 
@@ -957,13 +957,13 @@ namespace Melmedex.ExternalLoad.GUI
                     tabularDataSpecificationView.UnhookViewModel(tabularDataSpecificationModel);
                 }
             }
-            PreviewModel selectedFilesModel = GetPreviewModel(workspace);
-            if (selectedFilesModel != null)
+            PreviewModel previewModel = GetPreviewModel(workspace);
+            if (previewModel != null)
             {
-                TableView selectedFilesView = workspace.GetView("PreviewView", true) as TableView;
-                if (selectedFilesView != null)
+                TableView previewView = workspace.GetView("PreviewView", true) as TableView;
+                if (previewView != null)
                 {
-                    selectedFilesView.UnhookViewModel(selectedFilesModel);
+                    previewView.UnhookViewModel(previewModel);
                 }
             }
         }
@@ -1673,16 +1673,16 @@ namespace Melmedex.ExternalLoad.GUI
                 filesOutlineModel.StopEventListening();
             }
 
-            FilePropertiesModel filesModel = GetFilePropertiesModel(workspace);
-            if (filesModel != null)
+            FilePropertiesModel filePropertyModel = GetFilePropertiesModel(workspace);
+            if (filePropertyModel != null)
             {
-                filesModel.StopEventListening();
+                filePropertyModel.StopEventListening();
             }
 
-            DataSpecificationModel columnOutputFileModel = GetDataSpecificationModel(workspace);
-            if (columnOutputFileModel != null)
+            DataSpecificationModel dataSpecificationModel = GetDataSpecificationModel(workspace);
+            if (dataSpecificationModel != null)
             {
-                columnOutputFileModel.StopEventListening();
+                dataSpecificationModel.StopEventListening();
             }
 
             PreviewModel columnPreviewModel = GetPreviewModel(workspace);
