@@ -976,8 +976,7 @@ namespace Melmedex.ExternalLoad.GUI
                 return string.Empty;
             }
 
-            string containerId = GetIdForContainer(projectSchematicView, dcr);
-            return containerId;
+            return GetIdForContainer(projectSchematicView, dcr);
         }
 
         /// <summary>
@@ -1728,8 +1727,7 @@ namespace Melmedex.ExternalLoad.GUI
                     {
                         // The active view is passed as the starting view, and StartEditing returns
                         // at once when it is null.
-                        View projectSchematicView = workspace.ActiveView;                        
-                        StartEditing(projectSchematicView);
+                        StartEditing(workspace.ActiveView);
 
                     }
                 }
