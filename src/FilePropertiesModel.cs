@@ -192,10 +192,10 @@ namespace Melmedex.ExternalLoad.GUI
             var rowCount = GetRowsCount();
 
             ValidateInputValuesForGetCellData(row, rowCount, column);
-            FilePropertyRow rowSwitch = GetFilePropertyRows(row.Index);
+            FilePropertyRow filePropertyRow = GetFilePropertyRow(row.Index);
             TableCellInfo typeConvertedValue = null;
 
-            switch (rowSwitch)
+            switch (filePropertyRow)
             {
                 case FilePropertyRow.Title:
                     typeConvertedValue = FillTitleRow(column);
@@ -309,7 +309,7 @@ namespace Melmedex.ExternalLoad.GUI
             // This maps the row index through the same intersected list that GetCellData used. The
             // edited row is therefore the one the user saw, as long as the selection has not
             // changed in between.
-            var filePropertyRow = GetFilePropertyRows(row.Index);            
+            var filePropertyRow = GetFilePropertyRow(row.Index);            
 
             switch (filePropertyRow)
             {
@@ -794,7 +794,7 @@ namespace Melmedex.ExternalLoad.GUI
             return filePropertyRows.Count > 0 ? filePropertyRows.Count : 0;
         }
 
-        private FilePropertyRow GetFilePropertyRows(int row)
+        private FilePropertyRow GetFilePropertyRow(int row)
         {
 
             var filePropertyRows = GetFilePropertyRows();
@@ -825,9 +825,9 @@ namespace Melmedex.ExternalLoad.GUI
             ReadOnlyCollection<DataObject> dataObjectList = objectContainer.GetDataObjectsByType("ExternalLoadData");
             DataObject dataObject = dataObjectList[0];
 
-            DataReference reference1 = dataObject.GetDataReference();
+            DataReference externalLoadData = dataObject.GetDataReference();
 
-            List<DataReference> externalLoadFileData = DataModelHelper.GetProperty<List<DataReference>>(context, reference1, "FilesData");        
+            List<DataReference> externalLoadFileData = DataModelHelper.GetProperty<List<DataReference>>(context, externalLoadData, "FilesData");        
 
             return HasMaster(externalLoadFileData);
         }
@@ -836,9 +836,9 @@ namespace Melmedex.ExternalLoad.GUI
         /// Finds the file data whose FileDataProperty is the given property entity and returns its
         /// Master flag. If no file data in the container owns the property, it returns false.
         /// </summary>
-        private bool HasMasterSelected(DataReference externalLoadFileData)
+        private bool HasMasterSelected(DataReference externalLoadFileDataProperty)
         {
-            var container = externalLoadFileData.Container;
+            var container = externalLoadFileDataProperty.Container;
 
             var context = CurrentContext.AsQueryContext;
 
@@ -847,13 +847,13 @@ namespace Melmedex.ExternalLoad.GUI
             ReadOnlyCollection<DataObject> dataObjectList = objectContainer.GetDataObjectsByType("ExternalLoadData");
             DataObject dataObject = dataObjectList[0];
 
-            DataReference reference1 = dataObject.GetDataReference();
+            DataReference externalLoadData = dataObject.GetDataReference();
 
-            List<DataReference> filesData = DataModelHelper.GetProperty<List<DataReference>>(context, reference1, "FilesData");
+            List<DataReference> filesData = DataModelHelper.GetProperty<List<DataReference>>(context, externalLoadData, "FilesData");
 
             foreach (var fileData in filesData)
             {
-                if (context.Project.Bind<ExternalLoadFileData>(fileData).FileDataProperty == externalLoadFileData)
+                if (context.Project.Bind<ExternalLoadFileData>(fileData).FileDataProperty == externalLoadFileDataProperty)
                 {
                     bool hasMaster = DataModelHelper.GetProperty<bool>(context, fileData, "Master");
 
@@ -1100,14 +1100,11 @@ namespace Melmedex.ExternalLoad.GUI
                         stringSpec.Default = Cond;
                     }
 
-                    // Here "options" holds the localized labels and "optionsLabels" holds the raw
-                    // keys. The assignments below swap them back, so Options receives the raw
-                    // keys.
-                    List<string> options = new List<string> { Message.Format(UserDefined), Message.Format(Delimited), Message.Format(Cdb), Message.Format(Axdt),  Message.Format(Anf), Message.Format(Brd), Message.Format(Mcm), Message.Format(Sip), Message.Format(Tgz), Message.Format(Bool), Message.Format(Cond)};
-                    List<string> optionsLabels = new List<string> { UserDefined, Delimited, Cdb, Axdt, Anf, Brd, Mcm, Sip, Tgz, Bool, Cond};
+                    List<string> optionsLabels = new List<string> { Message.Format(UserDefined), Message.Format(Delimited), Message.Format(Cdb), Message.Format(Axdt),  Message.Format(Anf), Message.Format(Brd), Message.Format(Mcm), Message.Format(Sip), Message.Format(Tgz), Message.Format(Bool), Message.Format(Cond)};
+                    List<string> options = new List<string> { UserDefined, Delimited, Cdb, Axdt, Anf, Brd, Mcm, Sip, Tgz, Bool, Cond};
 
-                    stringSpec.Options = optionsLabels.ToArray();
-                    stringSpec.OptionLabels = options.ToArray();
+                    stringSpec.Options = options.ToArray();
+                    stringSpec.OptionLabels = optionsLabels.ToArray();
 
                     var valueString = String.Empty;
                     if (wasException)
@@ -1322,7 +1319,7 @@ namespace Melmedex.ExternalLoad.GUI
                     // For the four fixed delimiters, this cell shows the localized delimiter name,
                     // not the character itself. Only UserDefined reads the stored character.
                     string delimiterChar = String.Empty;
-                    var editable = true;
+                    var isReadOnly = true;
 
                     if (wasException)
                     {
@@ -1346,16 +1343,14 @@ namespace Melmedex.ExternalLoad.GUI
                                 break;
                             case DelimiterType.UserDefined:
                                 delimiterChar = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "DelimiterCharacter", ref wasException);
-                                // The value passed here is the read-only flag of the cell
-                                // constructor, by the pattern of the label cells. So the fixed
-                                // delimiters produce a read-only cell and UserDefined produces an
-                                // editable one.
-                                editable = false;
+                                // The fixed delimiters produce a read-only cell and UserDefined
+                                // produces an editable one.
+                                isReadOnly = false;
                                 break;
                         }
                     }
 
-                    typeConvertedValue = new TableCellInfo(delimiterChar, editable, 1, 1);
+                    typeConvertedValue = new TableCellInfo(delimiterChar, isReadOnly, 1, 1);
 
                     // An empty user-defined character is flagged as underdefined, the same way an
                     // empty format string is.
@@ -1392,11 +1387,11 @@ namespace Melmedex.ExternalLoad.GUI
 
                     // The labels are localized, while the raw keys "Data" and "Face Data" become
                     // the option values. UpdateSectionName receives these keys.
-                    List<string> options = new List<string> { Message.Format("Data"), Message.Format("Face Data") };
-                    List<string> optionsLabels = new List<string> { "Data", "Face Data" };
+                    List<string> optionsLabels = new List<string> { Message.Format("Data"), Message.Format("Face Data") };
+                    List<string> options = new List<string> { "Data", "Face Data" };
 
-                    stringSpec.Options = optionsLabels.ToArray();
-                    stringSpec.OptionLabels = options.ToArray();
+                    stringSpec.Options = options.ToArray();
+                    stringSpec.OptionLabels = optionsLabels.ToArray();
 
                     var valueString = String.Empty;
                     if (wasException)
@@ -1518,8 +1513,8 @@ namespace Melmedex.ExternalLoad.GUI
                     break;
                 case 2:
                     bool wasException = false;
-                    var originValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "OriginXUnit", ref wasException);
-                    typeConvertedValue = this.CreateUnitCell("Length", false, originValue, false, wasException);
+                    var storedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "OriginXUnit", ref wasException);
+                    typeConvertedValue = this.CreateUnitCell("Length", false, storedUnit, false, wasException);
                     break;
                 default:
                     return null;
@@ -1543,8 +1538,8 @@ namespace Melmedex.ExternalLoad.GUI
                     break;
                 case 2:
                     bool wasException = false;
-                    var originValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "OriginYUnit", ref wasException);
-                    typeConvertedValue = this.CreateUnitCell("Length", false, originValue, false, wasException);
+                    var storedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "OriginYUnit", ref wasException);
+                    typeConvertedValue = this.CreateUnitCell("Length", false, storedUnit, false, wasException);
                     break;
                 default:
                     return null;
@@ -1568,8 +1563,8 @@ namespace Melmedex.ExternalLoad.GUI
                     break;
                 case 2:
                     bool wasException = false;
-                    var originValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "OriginZUnit", ref wasException);
-                    typeConvertedValue = this.CreateUnitCell("Length", false, originValue, false, wasException);
+                    var storedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "OriginZUnit", ref wasException);
+                    typeConvertedValue = this.CreateUnitCell("Length", false, storedUnit, false, wasException);
                     break;
                 default:
                     return null;
@@ -1593,8 +1588,8 @@ namespace Melmedex.ExternalLoad.GUI
                     break;
                 case 2:
                     bool wasException = false;
-                    var originValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ThetaXYUnit", ref wasException);
-                    typeConvertedValue = this.CreateUnitCell("Angle", false, originValue, false, wasException);
+                    var storedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ThetaXYUnit", ref wasException);
+                    typeConvertedValue = this.CreateUnitCell("Angle", false, storedUnit, false, wasException);
                     break;
                 default:
                     return null;
@@ -1618,8 +1613,8 @@ namespace Melmedex.ExternalLoad.GUI
                     break;
                 case 2:
                     bool wasException = false;
-                    var originValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ThetaYZUnit", ref wasException);
-                    typeConvertedValue = this.CreateUnitCell("Angle", false, originValue, false, wasException);
+                    var storedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ThetaYZUnit", ref wasException);
+                    typeConvertedValue = this.CreateUnitCell("Angle", false, storedUnit, false, wasException);
                     break;
                 default:
                     return null;
@@ -1643,8 +1638,8 @@ namespace Melmedex.ExternalLoad.GUI
                     break;
                 case 2:
                     bool wasException = false;
-                    var originValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ThetaZXUnit", ref wasException);
-                    typeConvertedValue = this.CreateUnitCell("Angle", false, originValue, false, wasException);
+                    var storedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ThetaZXUnit", ref wasException);
+                    typeConvertedValue = this.CreateUnitCell("Angle", false, storedUnit, false, wasException);
                     break;
                 default:
                     return null;
@@ -1671,11 +1666,10 @@ namespace Melmedex.ExternalLoad.GUI
                 bool hasException = false;
                 var scalePropertyValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ScaleX", ref hasException);
 
-                // This flag receives the exception flag of the validity read, despite its name.
-                // The cell is coloured only when the read succeeded and the stored result is
-                // false.
-                bool isValidExpression = false;
-                var isValid = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "ScaleXValid", ref isValidExpression);
+                // The cell is coloured only when the validity read succeeded and the stored
+                // result is false.
+                bool validityException = false;
+                var isValid = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "ScaleXValid", ref validityException);
 
                 var expressionValue = hasException ? string.Empty : scalePropertyValue;
 
@@ -1694,7 +1688,7 @@ namespace Melmedex.ExternalLoad.GUI
                     }
                 }
 
-                if(!isValidExpression && !isValid)
+                if(!validityException && !isValid)
                 {
                     typeConvertedValue.BackColor = TableView.UnderdefinedColor;
                 }                
@@ -1729,8 +1723,8 @@ namespace Melmedex.ExternalLoad.GUI
                 bool hasException = false;
                 var scalePropertyValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ScaleY", ref hasException);
 
-                bool isValidExpression = false;
-                var isValid = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "ScaleYValid", ref isValidExpression);
+                bool validityException = false;
+                var isValid = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "ScaleYValid", ref validityException);
 
                 var expressionValue = hasException ? string.Empty : scalePropertyValue;
 
@@ -1747,7 +1741,7 @@ namespace Melmedex.ExternalLoad.GUI
                     }
                 }
 
-                if (!isValidExpression && !isValid)
+                if (!validityException && !isValid)
                 {
                     typeConvertedValue.BackColor = TableView.UnderdefinedColor;
                 }
@@ -1783,8 +1777,8 @@ namespace Melmedex.ExternalLoad.GUI
                 bool hasException = false;
                 var scalePropertyValue = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, "ScaleZ", ref hasException);
 
-                bool isValidExpression = false;
-                var isValid = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "ScaleZValid", ref isValidExpression);
+                bool validityException = false;
+                var isValid = PropertyHelper.GetPropertyValue<bool>(listExternalLoadFileDataProperty, "ScaleZValid", ref validityException);
 
                 var expressionValue = hasException ? string.Empty : scalePropertyValue;
 
@@ -1801,7 +1795,7 @@ namespace Melmedex.ExternalLoad.GUI
                     }
                 }
 
-                if (!isValidExpression && !isValid)
+                if (!validityException && !isValid)
                 {
                     typeConvertedValue.BackColor = TableView.UnderdefinedColor;
                 }
@@ -2030,32 +2024,32 @@ namespace Melmedex.ExternalLoad.GUI
             if (column.Index == 1)
             {
                 DelimiterType delimiterType;
-                string delimeterChar;
+                string delimiterChar;
                 switch (value)
                 {
                     case Comma:
                         delimiterType = DelimiterType.Comma;
-                        delimeterChar = ",";
+                        delimiterChar = ",";
                         break;
                     case Semicolon:
                         delimiterType = DelimiterType.Semicolon;
-                        delimeterChar = ";";
+                        delimiterChar = ";";
                         break;
                     case Space:
                         delimiterType = DelimiterType.Space;
-                        delimeterChar = " ";
+                        delimiterChar = " ";
                         break;
                     case Tab:
                         delimiterType = DelimiterType.Tab;
                         // Tab is stored as the two characters backslash and t, not as a real tab
                         // character.
-                        delimeterChar = "\\t";
+                        delimiterChar = "\\t";
                         break;
                     case UserDefined:
                         delimiterType = DelimiterType.UserDefined;
                         // UserDefined clears the stored character, so the Delimiter Character cell
                         // shows as underdefined until the user enters one.
-                        delimeterChar = String.Empty;
+                        delimiterChar = String.Empty;
                         break;
                     default:
                         throw new ArgumentException(Message.Format("Unknown value"));
@@ -2063,7 +2057,7 @@ namespace Melmedex.ExternalLoad.GUI
 
                 for (int i = 0; i < listExternalLoadFileData.Count; i++)
                 {
-                    SetDelimiterType.InvokeAndWait(CurrentContext.AsCommandContext, listExternalLoadFileData[i], listExternalLoadFileDataProperty[i], delimiterType, delimeterChar);
+                    SetDelimiterType.InvokeAndWait(CurrentContext.AsCommandContext, listExternalLoadFileData[i], listExternalLoadFileDataProperty[i], delimiterType, delimiterChar);
                 }
 
                 TriggerUpdate();
@@ -2258,11 +2252,11 @@ namespace Melmedex.ExternalLoad.GUI
 
             bool hasException = false;
             //Get the displayed unit
-            var lengthUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, unitProperty, ref hasException);
+            var displayedUnit = PropertyHelper.GetPropertyValue<string>(listExternalLoadFileDataProperty, unitProperty, ref hasException);
 
             // The unit is written only when it differs, which avoids a model change and its
             // refresh when nothing moved.
-            if (abbreviation != lengthUnit)
+            if (abbreviation != displayedUnit)
             {
                 PropertyHelper.SetPropertyValue<string>(listExternalLoadFileDataProperty, unitProperty, abbreviation);
             }
@@ -2278,7 +2272,7 @@ namespace Melmedex.ExternalLoad.GUI
         {
             bool hasException = false;
 
-            var scalePropertyValue = PropertyHelper.GetPropertyValue<double>(listExternalLoadFileDataProperty, valueProperty, ref hasException);
+            var storedValue = PropertyHelper.GetPropertyValue<double>(listExternalLoadFileDataProperty, valueProperty, ref hasException);
 
             TableCellInfo typeConvertedValue;
 
@@ -2316,7 +2310,7 @@ namespace Melmedex.ExternalLoad.GUI
                         }
                         else
                         {
-                            var newValue = UnitsManager.ConvertUnit(scalePropertyValue, oldUnitAbbreviation, newUnitAbbreviation);
+                            var newValue = UnitsManager.ConvertUnit(storedValue, oldUnitAbbreviation, newUnitAbbreviation);
 
                             str = newValue.ToString(CultureInfo.CurrentCulture);
                         }
@@ -2324,7 +2318,7 @@ namespace Melmedex.ExternalLoad.GUI
                 }
                 else
                 {
-                    double displayValue = scalePropertyValue;
+                    double displayValue = storedValue;
                     str = displayValue.ToString(CultureInfo.CurrentCulture);
                 }
 
@@ -2366,9 +2360,9 @@ namespace Melmedex.ExternalLoad.GUI
                 }
                 else if (value == Cylindrical)
                 {
-                    foreach (var externalLoadFileDataProperty1 in listExternalLoadFileDataProperty)
+                    foreach (var externalLoadFileDataProperty in listExternalLoadFileDataProperty)
                     {
-                        SetCoordinateSystemType.InvokeAndWait(CurrentContext.AsCommandContext, externalLoadFileDataProperty1, CoordinateSystemType.Cylindrical);
+                        SetCoordinateSystemType.InvokeAndWait(CurrentContext.AsCommandContext, externalLoadFileDataProperty, CoordinateSystemType.Cylindrical);
                     }
                     return true;
                 }
@@ -2591,7 +2585,7 @@ namespace Melmedex.ExternalLoad.GUI
                 return;
             }
 
-            bool flag = false;
+            bool needsRefresh = false;
 
             var collection = e.EventInformation.GetData("Properties") as ReadOnlyCollection<string>;
 
@@ -2607,15 +2601,15 @@ namespace Melmedex.ExternalLoad.GUI
                         {
                             break;
                         }
-                        flag = true;
+                        needsRefresh = true;
                         break;
                     case "ExternalLoadFileDataProperty":                        
-                        flag = true;
+                        needsRefresh = true;
                         break;
                 }
             }
 
-            if (!flag)
+            if (!needsRefresh)
             {
                 return;
             }
@@ -2633,16 +2627,16 @@ namespace Melmedex.ExternalLoad.GUI
                 return;
             }
 
-            var reference1 = e.EventInformation.GetData("Entities") as DataReferenceSet;
+            var deletedEntities = e.EventInformation.GetData("Entities") as DataReferenceSet;
 
             // Only the first deleted entity is checked. Both its container and its type must match
             // for a refresh.
-            if ((reference1 == null) || !reference1.Any())
+            if ((deletedEntities == null) || !deletedEntities.Any())
             {
                 return;
             }
 
-            var reference = reference1.First();
+            var reference = deletedEntities.First();
 
             if (reference.Container != listExternalLoadFileData[0].Container)
             {
