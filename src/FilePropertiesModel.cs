@@ -176,8 +176,7 @@ namespace Melmedex.ExternalLoad.GUI
             // 2 elsewhere and the three default widths in AdjustSavedUIState depend on this count.
             for (int i = 0; i <= 2; i++)
             {
-                Column column = new Column(string.Empty, i);
-                columns.Add(column);
+                columns.Add(new Column(string.Empty, i));
             }
             return columns;
         }
@@ -855,9 +854,7 @@ namespace Melmedex.ExternalLoad.GUI
             {
                 if (context.Project.Bind<ExternalLoadFileData>(fileData).FileDataProperty == externalLoadFileDataProperty)
                 {
-                    bool hasMaster = DataModelHelper.GetProperty<bool>(context, fileData, "Master");
-
-                    return hasMaster;
+                    return DataModelHelper.GetProperty<bool>(context, fileData, "Master");
                 }
             }
 
@@ -2318,8 +2315,7 @@ namespace Melmedex.ExternalLoad.GUI
                 }
                 else
                 {
-                    double displayValue = storedValue;
-                    str = displayValue.ToString(CultureInfo.CurrentCulture);
+                    str = storedValue.ToString(CultureInfo.CurrentCulture);
                 }
 
                 typeConvertedValue = new TableCellInfo(str, false, 1, 1);
