@@ -77,9 +77,9 @@ namespace Melmedex.ExternalLoad.GUI
 
 			// When the selection mixes AXDT with other formats, or spans several section names,
 			// the table shows no rows; UpdateTitle then explains why in the label.
-			bool axdt = Addin.HasMultipleFormatsWithAxdt(this.listExternalLoadFileDataProperty);
-			bool sectionName = Addin.HasMultipleSectionNames(this.listExternalLoadFileDataProperty);
-			if (axdt || sectionName)
+			bool hasMultipleFormatsWithAxdt = Addin.HasMultipleFormatsWithAxdt(this.listExternalLoadFileDataProperty);
+			bool hasMultipleSectionNames = Addin.HasMultipleSectionNames(this.listExternalLoadFileDataProperty);
+			if (hasMultipleFormatsWithAxdt || hasMultipleSectionNames)
 			{
 				return list;
 			}
@@ -108,9 +108,9 @@ namespace Melmedex.ExternalLoad.GUI
 
 			// This check must agree with GetRows so that the row and column sets are both empty
 			// together.
-			bool axdt = Addin.HasMultipleFormatsWithAxdt(this.listExternalLoadFileDataProperty);
-			bool sectionName = Addin.HasMultipleSectionNames(this.listExternalLoadFileDataProperty);
-			if (axdt || sectionName)
+			bool hasMultipleFormatsWithAxdt = Addin.HasMultipleFormatsWithAxdt(this.listExternalLoadFileDataProperty);
+			bool hasMultipleSectionNames = Addin.HasMultipleSectionNames(this.listExternalLoadFileDataProperty);
+			if (hasMultipleFormatsWithAxdt || hasMultipleSectionNames)
 			{
 				return columns;
 			}
@@ -192,7 +192,7 @@ namespace Melmedex.ExternalLoad.GUI
 			// Header cells have no helper, so SetReadOnlyState below leaves them unchanged.
 			if (row.Index == 0)
 			{
-				info = AddHeaderColumns(column);
+				info = PopulateHeaderCell(column);
 			}
 			else
 			{
@@ -451,13 +451,13 @@ namespace Melmedex.ExternalLoad.GUI
 			}
 			else
 			{
-				bool axdt = Addin.HasMultipleFormatsWithAxdt(this.listExternalLoadFileDataProperty);
-				bool sectionName = Addin.HasMultipleSectionNames(this.listExternalLoadFileDataProperty);
-				if (axdt)
+				bool hasMultipleFormatsWithAxdt = Addin.HasMultipleFormatsWithAxdt(this.listExternalLoadFileDataProperty);
+				bool hasMultipleSectionNames = Addin.HasMultipleSectionNames(this.listExternalLoadFileDataProperty);
+				if (hasMultipleFormatsWithAxdt)
 				{
 					title = Message.Format("File - AXDT Format Type with other Format Type(s) - Data will not be shown");
 				}
-				else if (sectionName)
+				else if (hasMultipleSectionNames)
 				{
 					title = Message.Format("File - Multiple Sections - Data will not be shown");
 				}
@@ -507,7 +507,7 @@ namespace Melmedex.ExternalLoad.GUI
 
 		#region Private
 
-		private static TableCellInfo AddHeaderColumns(Column column)
+		private static TableCellInfo PopulateHeaderCell(Column column)
 		{
 			TableCellInfo info;
 			switch (column.Index)
@@ -616,7 +616,7 @@ namespace Melmedex.ExternalLoad.GUI
 
 		private static TableCellInfo PopulateDataTypeCell(DataReference columnData, DataReference externalLoadFileDataProperty, string dataType)
 		{
-			var cell = new OptionSpec() { IsMultiSelect = false, Access = SpecAccess.Write };
+			var spec = new OptionSpec() { IsMultiSelect = false, Access = SpecAccess.Write };
 			// The two lists must stay index-aligned, since Options[i] is shown as OptionLabels[i].
 			var dataTypes = new List<string>(); // This is the internal value
 			var dataTypesDisplay = new List<string>();
@@ -705,11 +705,11 @@ namespace Melmedex.ExternalLoad.GUI
 				}
 			}
 
-			cell.Options = dataTypes.ToArray();
-			cell.OptionLabels = dataTypesDisplay.ToArray();
-			cell.Default = dataType;
+			spec.Options = dataTypes.ToArray();
+			spec.OptionLabels = dataTypesDisplay.ToArray();
+			spec.Default = dataType;
 
-			var cellData = new TableCellInfo(cell, dataType)
+			var cellData = new TableCellInfo(spec, dataType)
 			{
 				Tag = columnData
 			};
@@ -1087,22 +1087,22 @@ namespace Melmedex.ExternalLoad.GUI
 
 				FormatType format;
 				string sectionName;
-				List<DataReference> listColumnData1;
+				List<DataReference> listFilteredColumnData;
 
 				format = DataModelHelper.GetProperty<FormatType>(context, fileDataProperty, "FormatType");
 				if (format == FormatType.ANSYSAXDT)
 				{
 					sectionName = DataModelHelper.GetProperty<string>(context, fileDataProperty, "SectionName");
-					listColumnData1 = ColumnsDataHelper.GetColumnsData(listColumnData, sectionName);
+					listFilteredColumnData = ColumnsDataHelper.GetColumnsData(listColumnData, sectionName);
 				}
 				else
 				{
-					listColumnData1 = listColumnData;
+					listFilteredColumnData = listColumnData;
 				}
 
 				// After section filtering an AXDT file may have no columns left; it then takes no
 				// row numbers, which matches GetRowsCount adding a count of zero for it.
-				if (listColumnData1.Count == 0)
+				if (listFilteredColumnData.Count == 0)
 					continue;
 
 				// Row 1 of a file's block maps to its first column; this branch and the next
@@ -1114,7 +1114,7 @@ namespace Melmedex.ExternalLoad.GUI
 					{
 						FileData = externalLoadFileData,
 						FileDataProperty = fileDataProperty,
-						ColumnData = listColumnData1[0],
+						ColumnData = listFilteredColumnData[0],
 						ColumnDataIndex = 0,
 						RowIndex = rowIndex,
 						ColumnIndex = columnIndex
@@ -1122,13 +1122,13 @@ namespace Melmedex.ExternalLoad.GUI
 
 					return helper;
 				}
-				else if ((currentRowIndex + listColumnData1.Count) > rowIndex)
+				else if ((currentRowIndex + listFilteredColumnData.Count) > rowIndex)
 				{
 					var helper = new RowHelper()
 					{
 						FileData = externalLoadFileData,
 						FileDataProperty = fileDataProperty,
-						ColumnData = listColumnData1[rowIndex - currentRowIndex],
+						ColumnData = listFilteredColumnData[rowIndex - currentRowIndex],
 						ColumnDataIndex = rowIndex - currentRowIndex,
 						RowIndex = rowIndex,
 						ColumnIndex = columnIndex
@@ -1140,7 +1140,7 @@ namespace Melmedex.ExternalLoad.GUI
 				{
 					// Skip this file's whole block so the next file's first column lands on the
 					// following row number.
-					currentRowIndex = currentRowIndex + listColumnData1.Count;
+					currentRowIndex = currentRowIndex + listFilteredColumnData.Count;
 				}
 			}
 
