@@ -587,8 +587,7 @@ namespace Melmedex.ExternalLoad.GUI
 			// ColumnDataIndex is 0-based within its file, so the letters restart at "A" for each
 			// file.
 			string columnCode = GetExcelColumnCode(rowHelper.ColumnDataIndex + 1);
-			var cellData = new TableCellInfo(columnCode, true);
-			return cellData;
+			return new TableCellInfo(columnCode, true);
 		}
 
 		/// <summary>
@@ -934,9 +933,7 @@ namespace Melmedex.ExternalLoad.GUI
 				fileId = fileId + ":" + identifier;
 			}
 
-			var cell = new TableCellInfo(fileId, true);
-
-			return cell;
+			return new TableCellInfo(fileId, true);
 		}
 
 		private static TableCellInfo CreateUnitCell(string quantityType, bool isReadOnly, DataReference columnData, bool ignoreUnitDisplaySetting)
@@ -1017,8 +1014,7 @@ namespace Melmedex.ExternalLoad.GUI
 			var externalLoadData = Melmedex.ExternalLoad.Core.Addin.GetExternalLoadDataReferenceFromContainerByType("ExternalLoadData", context, container);
 			List<DataReference> listExternalLoadFileData = DataModelHelper.GetProperty<List<DataReference>>(CurrentContext.AsQueryContext, externalLoadData, "FilesData");
 			// True if any file in the same container is marked master, not just this file.
-			bool hasMaster = listExternalLoadFileData.Select(fileDataRef => DataModelHelper.GetProperty<bool>(context, fileDataRef, "Master")).Any(master => master);
-			return hasMaster;
+			return listExternalLoadFileData.Select(fileDataRef => DataModelHelper.GetProperty<bool>(context, fileDataRef, "Master")).Any(master => master);
 		}
 
 		private static string GetMasterLenghtUnit(DataReference externalLoadFileDataProperty)
