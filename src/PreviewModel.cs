@@ -97,17 +97,17 @@ namespace Melmedex.ExternalLoad.GUI
             List<DataReference> externalLoadColumnData = DataModelHelper.GetProperty<List<DataReference>>(queryContext, dataProperty,
                                                                                                            "ColumnsData");
             int numColumns = externalLoadColumnData.Count;
-            List<DataReference> allExternalLoadColumnData = externalLoadColumnData;
+            List<DataReference> filteredColumnData = externalLoadColumnData;
 
-            FormatType formType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProperty, "FormatType");
+            FormatType formatType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProperty, "FormatType");
             // Sectioned files keep the columns of every section in one list, so only the columns
             // of the chosen section count here; the column count must match the count used by
             // GetColumns.
-            if (formType == FormatType.AXDT)
+            if (formatType == FormatType.AXDT)
             {
                 string sectionName = DataModelHelper.GetProperty<string>(queryContext, dataProperty, "SectionName");
-                allExternalLoadColumnData = ColumnsDataHelper.GetColumnsData(externalLoadColumnData, sectionName);
-                numColumns = allExternalLoadColumnData.Count;
+                filteredColumnData = ColumnsDataHelper.GetColumnsData(externalLoadColumnData, sectionName);
+                numColumns = filteredColumnData.Count;
             }
 
             // Row 0 is the header row added first by GetRows; file rows start at index 1, so
@@ -115,16 +115,16 @@ namespace Melmedex.ExternalLoad.GUI
             if (row.Index == 0)
             {
                 // Row 0 contains the header information
-                string tooltip = String.Empty;
+                string headerText = String.Empty;
                 if (column.Index < numColumns)
                 {
-                    DataReference columnData = allExternalLoadColumnData[column.Index];
+                    DataReference columnData = filteredColumnData[column.Index];
                     string type = DataModelHelper.GetProperty<string>(queryContext, columnData, "DataType");
                     // The header cell shows the translated data type of the column, and it stays
                     // empty for columns beyond the column definitions.
-                    tooltip = Addin.GetTranslatedDataType(type);
+                    headerText = Addin.GetTranslatedDataType(type);
                 }
-                retValue = new TableCellInfo(tooltip, true);
+                retValue = new TableCellInfo(headerText, true);
             }
             else
             {
@@ -169,11 +169,11 @@ namespace Melmedex.ExternalLoad.GUI
                 return columns;
             }
 
-            string provideFilePath = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, fileRef, "Location");
+            string filePath = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, fileRef, "Location");
 
             // One empty column gives the "does not exist" message from GetCellData a place to
             // appear.
-            if (!File.Exists(provideFilePath))
+            if (!File.Exists(filePath))
             {
                 columns.Add(new Column(string.Empty, 0));
                 return columns;
@@ -183,7 +183,7 @@ namespace Melmedex.ExternalLoad.GUI
                                                                                 "FileDataProperty");
             IQueryContext queryContext = CurrentContext.AsQueryContext;
 
-            FormatType formType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProp, "FormatType");
+            FormatType formatType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProp, "FormatType");
 
             string inputFormat;
             DelimiterType delimiterType;
@@ -191,7 +191,7 @@ namespace Melmedex.ExternalLoad.GUI
 
             // An empty format string or an empty custom delimiter means the file cannot be split
             // yet, so no columns are shown.
-            if (formType == FormatType.UserDefined)
+            if (formatType == FormatType.UserDefined)
             {
                 inputFormat = DataModelHelper.GetProperty<string>(queryContext, dataProp, "FormatString");
                 if (string.IsNullOrEmpty(inputFormat))
@@ -199,7 +199,7 @@ namespace Melmedex.ExternalLoad.GUI
                     return columns;
                 }
             }
-            else if (formType == FormatType.Delimited)
+            else if (formatType == FormatType.Delimited)
             {
                 delimiterType = DataModelHelper.GetProperty<DelimiterType>(CurrentContext.AsQueryContext, dataProp, "DelimiterType");
 
@@ -213,7 +213,7 @@ namespace Melmedex.ExternalLoad.GUI
                     }
                 }
             }
-            else if (formType == FormatType.OtherFormat)
+            else if (formatType == FormatType.OtherFormat)
             {
                 // Files of the other format have no preview; UpdateTitle marks them "No Preview".
                 return columns;
@@ -224,7 +224,7 @@ namespace Melmedex.ExternalLoad.GUI
 
             int maxColumnNumber = externalLoadColumnData.Count;
 
-            if (formType == FormatType.AXDT)
+            if (formatType == FormatType.AXDT)
             {
                 string sectionName = DataModelHelper.GetProperty<string>(queryContext, dataProp, "SectionName");
                 List<DataReference> columnsData = ColumnsDataHelper.GetColumnsData(externalLoadColumnData, sectionName);
@@ -254,15 +254,15 @@ namespace Melmedex.ExternalLoad.GUI
                 return rows;
             }
 
-            DataReference operatingFileData = DataModelHelper.GetProperty<DataReference>(CurrentContext.AsQueryContext,
-                                                                                         listExternalLoadFileData[0], "File");
+            DataReference fileRef = DataModelHelper.GetProperty<DataReference>(CurrentContext.AsQueryContext,
+                                                                               listExternalLoadFileData[0], "File");
 
-            if (operatingFileData == null)
+            if (fileRef == null)
             {
                 return rows;
             }
 
-            string filePath = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, operatingFileData, "Location");
+            string filePath = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, fileRef, "Location");
 
             if (!File.Exists(filePath))
             {
@@ -275,15 +275,15 @@ namespace Melmedex.ExternalLoad.GUI
                                                                                 "FileDataProperty");
 
             ExternalLoadFileDataProperty loadDataProp = ((IExecutionContext)CurrentContext.AsQueryContext).Project.Bind<ExternalLoadFileDataProperty>(dataProp);
-            FormatType formType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProp, "FormatType");
+            FormatType formatType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProp, "FormatType");
 
             // Trace file types have no tabular preview, so no rows are returned.
-            if (OutputFormatTypeLists.TraceFileDataTypes.Contains(formType))
+            if (OutputFormatTypeLists.TraceFileDataTypes.Contains(formatType))
             {
                 return rows;
             }
 
-            if (formType == FormatType.UserDefined)
+            if (formatType == FormatType.UserDefined)
             {
                 string inputFormat = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, dataProp,
                                                                          "FormatString");
@@ -303,7 +303,7 @@ namespace Melmedex.ExternalLoad.GUI
 
                 previewFileData = new PreviewFileDataForUserDefined(formatAttributes, filePath, loadDataProp, ExternalLoadConstants.LinesToPreview);
             }
-            else if (formType == FormatType.Delimited)
+            else if (formatType == FormatType.Delimited)
             {
                 DelimiterType delimiterType = DataModelHelper.GetProperty<DelimiterType>(CurrentContext.AsQueryContext, dataProp, "DelimiterType");
                 //validation for freeform delimiter
@@ -324,11 +324,11 @@ namespace Melmedex.ExternalLoad.GUI
                 previewFileData = new PreviewFileDataForDelimited(columnCount, filePath, loadDataProp, ExternalLoadConstants.LinesToPreview);
 
             }
-            else if (formType != FormatType.AXDT)
+            else if (formatType != FormatType.AXDT)
             {
                 return rows;
             }
-            else if (formType == FormatType.AXDT)
+            else if (formatType == FormatType.AXDT)
             {
                 List<DataReference> externalLoadColumnData = loadDataProp.ColumnsData;
                 List<DataReference> columnsData = ColumnsDataHelper.GetColumnsData(externalLoadColumnData, loadDataProp.SectionName);
@@ -549,13 +549,13 @@ namespace Melmedex.ExternalLoad.GUI
                 DataReference dataProperty = DataModelHelper.GetProperty<DataReference>(CurrentContext.AsQueryContext, listExternalLoadFileData[0],
                                                                                         "FileDataProperty");
 
-                FormatType formType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProperty, "FormatType");
+                FormatType formatType = DataModelHelper.GetProperty<FormatType>(CurrentContext.AsQueryContext, dataProperty, "FormatType");
 
-                if (formType == FormatType.OtherFormat)
+                if (formatType == FormatType.OtherFormat)
                 {
                     fileLocation += " - " + Message.Format("No Preview");
                 }
-                else if (formType == FormatType.AXDT)
+                else if (formatType == FormatType.AXDT)
                 {
                     string sectionName = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, dataProperty,
                                                                              "SectionName");
