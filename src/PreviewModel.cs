@@ -330,8 +330,7 @@ namespace Melmedex.ExternalLoad.GUI
             }
             else if (formatType == FormatType.AXDT)
             {
-                List<DataReference> externalLoadColumnData = loadDataProp.ColumnsData;
-                List<DataReference> columnsData = ColumnsDataHelper.GetColumnsData(externalLoadColumnData, loadDataProp.SectionName);
+                List<DataReference> columnsData = ColumnsDataHelper.GetColumnsData(loadDataProp.ColumnsData, loadDataProp.SectionName);
                 int columnCount = columnsData.Count;
                 // A section without defined columns has nothing to show.
                 if (columnCount == 0)
