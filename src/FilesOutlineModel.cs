@@ -240,9 +240,9 @@ namespace Melmedex.ExternalLoad.GUI
 					// a data source cell whose file comes from the repository. It is switched off
 					// only when every selected item fails both tests. A null selection or an empty
 					// selection keeps CopyCell.
-					var selectionCheck = selectionList.Where(item => item.FileData == null || (item.Column == FilesOutlineColumns.DataSourceColumn && ExternalDataHelper.IsFileDataFromRepository(item.FileData)));
+					var copyableItems = selectionList.Where(item => item.FileData == null || (item.Column == FilesOutlineColumns.DataSourceColumn && ExternalDataHelper.IsFileDataFromRepository(item.FileData)));
 
-					if (!selectionCheck.Any())
+					if (!copyableItems.Any())
 					{
 						args.AllowedOperation = ClipboardOption.None;
 					}
@@ -839,8 +839,8 @@ namespace Melmedex.ExternalLoad.GUI
 			string fileIdentifier = DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, fileDataProperty, nameof(ExternalLoadFileDataProperties.FileIdentifier));
 
 			// Get the file format type
-			DataReference fileData1 = DataModelHelper.GetProperty<DataReference>(CurrentContext.AsQueryContext, fileData, nameof(FileDataProperties.FileDataProperty));
-			ExternalLoad.Core.DataModel.FormatType formatType = DataModelHelper.GetProperty<ExternalLoad.Core.DataModel.FormatType>(CurrentContext.AsQueryContext, fileData1, nameof(ExternalLoadFileDataProperties.FormatType));
+			DataReference fileDataPropertyForFormat = DataModelHelper.GetProperty<DataReference>(CurrentContext.AsQueryContext, fileData, nameof(FileDataProperties.FileDataProperty));
+			ExternalLoad.Core.DataModel.FormatType formatType = DataModelHelper.GetProperty<ExternalLoad.Core.DataModel.FormatType>(CurrentContext.AsQueryContext, fileDataPropertyForFormat, nameof(ExternalLoadFileDataProperties.FormatType));
 
 			//
 			// initialize new row data
@@ -1095,14 +1095,14 @@ namespace Melmedex.ExternalLoad.GUI
 		   FrameworkEventArgs frameworkEventArgs)
 		{
 			// return if this is not  for the current setup component
-			DataReference externalLoadDataReference = 
+			DataReference entity = 
 				frameworkEventArgs.EventInformation.GetData("Entity") as DataReference;
-			if (externalLoadDataReference != null)
+			if (entity != null)
 			{
 				// The event is ignored only when the entity is neither file data nor in this
 				// setup's container. Any other created entity, or an event with no entity,
 				// refreshes the table.
-				if (externalLoadDataReference.Type != ExternalLoadFileDataTypeName && externalLoadDataReference.Container != this.setupContainerReference)
+				if (entity.Type != ExternalLoadFileDataTypeName && entity.Container != this.setupContainerReference)
 				{
 					return;
 				}
@@ -1132,9 +1132,9 @@ namespace Melmedex.ExternalLoad.GUI
 			}
 
 			bool trigger = false;
-			ReadOnlyCollection<string> fileDataModified;
-			fileDataModified = (ReadOnlyCollection<string>)frameworkEventArgs.EventInformation.GetData("Properties");
-			if (fileDataModified != null)
+			ReadOnlyCollection<string> modifiedProperties;
+			modifiedProperties = (ReadOnlyCollection<string>)frameworkEventArgs.EventInformation.GetData("Properties");
+			if (modifiedProperties != null)
 			{
 				switch (entity.Type)
 				{
@@ -1142,14 +1142,14 @@ namespace Melmedex.ExternalLoad.GUI
 						trigger = true;
 						break;
 					case ExternalLoadFileDataPropertyTypeName:
-						if (fileDataModified.Contains(nameof(ExternalLoadFileDataProperties.FormatType)) ||
-						   fileDataModified.Contains(nameof(ExternalLoadFileDataProperties.FileIdentifier)))
+						if (modifiedProperties.Contains(nameof(ExternalLoadFileDataProperties.FormatType)) ||
+						   modifiedProperties.Contains(nameof(ExternalLoadFileDataProperties.FileIdentifier)))
 						{
 							trigger = true;
 						}
 						break;
 					case ExternalLoadColumnDataTypeName:
-						if (fileDataModified.Contains(nameof(ExternalLoadColumnDataProperties.DataType))) // Quantity
+						if (modifiedProperties.Contains(nameof(ExternalLoadColumnDataProperties.DataType))) // Quantity
 						{
 							trigger = true;
 						}
@@ -1196,15 +1196,15 @@ namespace Melmedex.ExternalLoad.GUI
 		   FrameworkEventArgs frameworkEventArgs)
 		{
 			//make sure we are dealing with the correct entity and that the files are the ones we are looking for
-			DataReferenceSet dsEntities = frameworkEventArgs.EventInformation.GetData("Entities") as DataReferenceSet;
-			if (dsEntities == null || !dsEntities.Any())
+			DataReferenceSet deletedEntities = frameworkEventArgs.EventInformation.GetData("Entities") as DataReferenceSet;
+			if (deletedEntities == null || !deletedEntities.Any())
 			{
 				return;
 			}
 
 			// Only the first deleted entity is looked at. A mixed set whose first entry belongs to
 			// another container or another type is ignored entirely.
-			DataReference entity = dsEntities.First();
+			DataReference entity = deletedEntities.First();
 
 			if (entity.Container != this.setupContainerReference)
 			{
