@@ -1083,8 +1083,7 @@ namespace Melmedex.ExternalLoad.GUI
 
 				if (externalLoadDataReference != null)
 				{
-					List<DataReference> filesdata = DataModelHelper.GetProperty<List<DataReference>>(CurrentContext.AsQueryContext, externalLoadDataReference, nameof(ExternalLoadDataProperties.FilesData));
-					return filesdata;
+					return DataModelHelper.GetProperty<List<DataReference>>(CurrentContext.AsQueryContext, externalLoadDataReference, nameof(ExternalLoadDataProperties.FilesData));
 				}
 			}
 
