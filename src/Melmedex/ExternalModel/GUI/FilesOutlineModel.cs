@@ -161,11 +161,11 @@ namespace Melmedex.ExternalModel.GUI
             string sLocation = Message.Format("Click here to add a supporting file");
             string sIdentifier = string.Empty;
             string sDescription = string.Empty;
-            bool isDir = false;
+            bool isRepositoryFile = false;
 
             newNode.DisplayText = sLocation;
             newNode.EditText = string.Empty;
-            if (isDir)
+            if (isRepositoryFile)
             {
                 newNode.Image = Addin.Images["BrowseEKM"];
             }
@@ -220,13 +220,13 @@ namespace Melmedex.ExternalModel.GUI
             string sLocation = Message.Format("Click here to add a supporting file");
             string sIdentifier = string.Empty;
             string sDescription = string.Empty;
-            bool isDir = false;
+            bool isRepositoryFile = false;
             Entity fileProp = DataModelHelper.GetProperty<Entity>(CurrentContext.AsQueryContext, supportingFile, "File");
             var filePropDict = GetFileEntityPropertiesQuery.InvokeAndWait(CurrentContext.AsQueryContext, fileProp);
 
             if ((bool)filePropDict["IsRepositoryFile"])
             {
-                isDir = true;
+                isRepositoryFile = true;
                 sLocation = (string)filePropDict["DisplayLocation"];
             }
             else
@@ -253,7 +253,7 @@ namespace Melmedex.ExternalModel.GUI
             newNode.Cells = new List<TableCellInfo>();
             newNode.DisplayText = sLocation;
             newNode.EditText = string.Empty;
-            if (isDir)
+            if (isRepositoryFile)
             {
                newNode.Image = Addin.Images["BrowseEKM"];
             }
@@ -328,25 +328,25 @@ namespace Melmedex.ExternalModel.GUI
         public override List<Column> GetColumns()
         {
             List<Column> columns = new List<Column>();
-            int localCounter = 0;
+            int index = 0;
             // Column indices count up from 0 in the order the columns are added, so the order of
             // these calls fixes each column's index.
-            columns.Add(new Column(string.Empty, localCounter)
+            columns.Add(new Column(string.Empty, index)
             {
                 Style = Column.ColumnStyle.Path, IsSortable = true, SortingMethod = Column.ColumnSortingMethod.StringLength, Filter = Column.ColumnFilter.Everywhere
             });
 
-            localCounter++;
-            columns.Add(new Column(string.Empty, localCounter));
+            index++;
+            columns.Add(new Column(string.Empty, index));
             
-            localCounter++;
-            columns.Add(new Column(string.Empty, localCounter)
+            index++;
+            columns.Add(new Column(string.Empty, index)
             {
                 Style = Column.ColumnStyle.Path, IsSortable = true, SortingMethod = Column.ColumnSortingMethod.StringLength, Filter = Column.ColumnFilter.Everywhere
             });
 
-            localCounter++;
-            columns.Add(new Column(string.Empty, localCounter)
+            index++;
+            columns.Add(new Column(string.Empty, index)
             {
                 Style = Column.ColumnStyle.Path, IsSortable = true, SortingMethod = Column.ColumnSortingMethod.StringLength, Filter = Column.ColumnFilter.Everywhere
             });
@@ -521,19 +521,19 @@ namespace Melmedex.ExternalModel.GUI
 
             // The identifier and description cells of the new-file row are read-only until a file
             // exists.
-            TableCellInfo readOnlyCell1 = new TableCellInfo(string.Empty, true)
+            TableCellInfo identifierCell = new TableCellInfo(string.Empty, true)
             {
                 BackColor = TableView.ReadOnlyCellColor,
                 Tag = new ModelTreeTag(FilesOutlineColumns.IdentifierColumn)
             };
-            newNode.Cells.Add(readOnlyCell1);
+            newNode.Cells.Add(identifierCell);
 
-            TableCellInfo readOnlyCell2 = new TableCellInfo(string.Empty, true)
+            TableCellInfo descriptionCell = new TableCellInfo(string.Empty, true)
             {
                 BackColor = TableView.ReadOnlyCellColor,
                 Tag = new ModelTreeTag(FilesOutlineColumns.DescriptionColumn)
             };
-            newNode.Cells.Add(readOnlyCell2);
+            newNode.Cells.Add(descriptionCell);
 
             return newNode;
         }
@@ -597,7 +597,7 @@ namespace Melmedex.ExternalModel.GUI
                 SetState.InvokeAndWait(fileData.Container);
             }
 
-            TableCellInfo supportingFilesCell = new TableCellInfo(string.Empty, true)
+            TableCellInfo locationCell = new TableCellInfo(string.Empty, true)
                                                 {
                                                     ShowEditButton = true, 
                                                     ButtonImage = Addin.Images["Browse12x12"], 
@@ -605,7 +605,7 @@ namespace Melmedex.ExternalModel.GUI
                                                     BackColor = TableView.ReadWriteCellColor,
                                                     Tag = new ModelTreeTag(TreeTagType.SingleFile, fileData, FilesOutlineColumns.LocationColumn, fileIdentifier, true)
                                                 };
-            newNode.Cells.Add(supportingFilesCell);
+            newNode.Cells.Add(locationCell);
 
             TableCellInfo identifierCell = new TableCellInfo(
                 fileIdentifier,
@@ -824,13 +824,13 @@ namespace Melmedex.ExternalModel.GUI
 
             // A file data of this setup anywhere in the set refreshes the table; otherwise the
             // first deleted entity fails the checks below.
-            DataReference firstEntity = deletedEntities.FirstOrDefault(d => d.Container == this.setupContainerReference && d.Type == "ExternalModelFileData") ?? deletedEntities.First();
-            if (firstEntity.Container != this.setupContainerReference)
+            DataReference deletedEntity = deletedEntities.FirstOrDefault(d => d.Container == this.setupContainerReference && d.Type == "ExternalModelFileData") ?? deletedEntities.First();
+            if (deletedEntity.Container != this.setupContainerReference)
             {
                 return;
             }
 
-            if (firstEntity.Type != "ExternalModelFileData")
+            if (deletedEntity.Type != "ExternalModelFileData")
             {
                 return;
             }
@@ -882,9 +882,9 @@ namespace Melmedex.ExternalModel.GUI
             // Paths that do not exist are skipped without notice. Files are added one at a time,
             // so an invalid location throws after any earlier files in the list have already been
             // added.
-            var filesPass = from file in files where File.Exists(file) select file;  
+            var existingFiles = from file in files where File.Exists(file) select file;  
 
-            foreach (string file in filesPass)
+            foreach (string file in existingFiles)
             {
                 if (CommonHelper.IsPathValidDesignPointLocation(file))
                 {
@@ -974,17 +974,17 @@ namespace Melmedex.ExternalModel.GUI
         /// <param name="dict">The dictionary mapping string ids to data objects.</param>
         protected override void RestoreContext(View view, IDictionary<string, object> dict)
         {
-            DataContainerReference model = null;
+            DataContainerReference containerRef = null;
             if (dict.ContainsKey("ExternalLoad.FilesOultineModel.DataContainer"))
             {
-                model = dict["ExternalLoad.FilesOultineModel.DataContainer"] as DataContainerReference;
+                containerRef = dict["ExternalLoad.FilesOultineModel.DataContainer"] as DataContainerReference;
             }
 
             // A stored container that is no longer alive is dropped, so the table shows only the
             // new-file row.
-            if (model != null && model.IsAlive)
+            if (containerRef != null && containerRef.IsAlive)
             {
-                SetupContainerReference = model;
+                SetupContainerReference = containerRef;
             }
             else
             {
@@ -1025,15 +1025,15 @@ namespace Melmedex.ExternalModel.GUI
                 columnWidths.Add(100); // description
             }
 
-            List<GridViewAutoSizeMode> colSize = uiState.ColumnAutoSizeMode;
-            if (colSize.Count == 0)
+            List<GridViewAutoSizeMode> columnAutoSizeModes = uiState.ColumnAutoSizeMode;
+            if (columnAutoSizeModes.Count == 0)
             {
                 // This list gets four entries but the width list gets three. The first entry here
                 // covers the tree column, and the others follow ColumnLabels.
-                colSize.Add(GridViewAutoSizeMode.Columns);
-                colSize.Add(GridViewAutoSizeMode.Columns); // location
-                colSize.Add(GridViewAutoSizeMode.Columns); // identifier
-                colSize.Add(GridViewAutoSizeMode.Columns); // description
+                columnAutoSizeModes.Add(GridViewAutoSizeMode.Columns);
+                columnAutoSizeModes.Add(GridViewAutoSizeMode.Columns); // location
+                columnAutoSizeModes.Add(GridViewAutoSizeMode.Columns); // identifier
+                columnAutoSizeModes.Add(GridViewAutoSizeMode.Columns); // description
             }
             
         }
@@ -1052,7 +1052,7 @@ namespace Melmedex.ExternalModel.GUI
         /// <returns>True, if the value was assigned.</returns>
         private bool HandleSupportFileDataModification(TreeTag tag, string value)
         {
-            var supportFileData = tag.FileData;
+            var fileData = tag.FileData;
             switch (tag.Column)
             {
                 case FilesOutlineColumns.DataSourceColumn:
@@ -1075,7 +1075,7 @@ namespace Melmedex.ExternalModel.GUI
                         return false;
                     }
 
-                    var fileDataProperty = CommonHelper.GetFileDataProperty(supportFileData);
+                    var fileDataProperty = CommonHelper.GetFileDataProperty(fileData);
                     // Identifier and description edits on a supporting-file row are applied to the
                     // supporting file of the edited row, found by the identifier its tag carries.
                     var subFile = CommonHelper.GetSupportingFiles(fileDataProperty).First(s => DataModelHelper.GetProperty<string>(CurrentContext.AsQueryContext, s, "FileIdentifier") == tag.FileIdentifier);
