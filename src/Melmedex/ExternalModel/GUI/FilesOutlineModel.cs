@@ -100,7 +100,7 @@ namespace Melmedex.ExternalModel.GUI
         {
             var items = new List<TreeNodeInfo>();
             
-            if(parent == (TreeNodeInfo)null)
+            if(parent == null)
             {
                 // Top-level nodes
                 List<Entity> filesData = GetFilesData();
@@ -640,7 +640,7 @@ namespace Melmedex.ExternalModel.GUI
             // The value must name an existing file and a setup container must be set. Otherwise
             // nothing is added and false tells the view that the value was not stored.
             if (string.IsNullOrEmpty(value) || !File.Exists(value) || 
-                this.setupContainerReference == (DataContainerReference)null)
+                this.setupContainerReference == null)
                 return false;
 
             // The new file takes the place of the "add a file" row, the last row.
@@ -669,7 +669,7 @@ namespace Melmedex.ExternalModel.GUI
                     // Both the tree cell and the location cell replace the file. Empty or
                     // non-existent paths are rejected.
                     if (string.IsNullOrEmpty(value) || !File.Exists(value) || 
-                        this.setupContainerReference == (DataContainerReference)null)
+                        this.setupContainerReference == null)
                         return false;
 
                     this.ChangeFileData(tag.FileData, value);
@@ -727,7 +727,7 @@ namespace Melmedex.ExternalModel.GUI
         /// <returns>A data reference to the associated file data.</returns>
         private List<DataReference> GetFilesData()
         {
-            if (this.setupContainerReference != (DataContainerReference)null)
+            if (this.setupContainerReference != null)
             {
                 DataReference extModelRef = GuiFilters.GetExternalModelDataReference(CurrentContext.AsQueryContext, this.setupContainerReference);
                 if (extModelRef != null)
@@ -817,7 +817,7 @@ namespace Melmedex.ExternalModel.GUI
         {
             DataReferenceSet deletedEntities = e.EventInformation.GetData("Entities") as DataReferenceSet;
             // A null or empty set of deleted entities leaves the table unchanged.
-            if (deletedEntities == (DataReferenceSet)null || !deletedEntities.Any())
+            if (deletedEntities == null || !deletedEntities.Any())
             {
                 return;
             }
@@ -1060,7 +1060,7 @@ namespace Melmedex.ExternalModel.GUI
                     // Supporting files are inserted or replaced only for an existing path with a
                     // setup container set.
                     if (string.IsNullOrEmpty(value) || !File.Exists(value) ||
-                        this.setupContainerReference == (DataContainerReference)null)
+                        this.setupContainerReference == null)
                         return false;
 
                     this.AddOrModifySupportFile(tag, value);
