@@ -138,45 +138,45 @@ namespace Melmedex.ExternalLoad.GUI.Common
         internal static string GetSelectionFilter()
         {
             StringBuilder filter = new StringBuilder();
-            StringBuilder temp2 = new StringBuilder();
-            StringBuilder temp3 = new StringBuilder();
+            StringBuilder formatFilters = new StringBuilder();
+            StringBuilder allFormatsPatterns = new StringBuilder();
 
             foreach( FEParserNode node in FEParserHelper.ParserNodes.Values )
             {
                 var nodeExtensionFilter = new StringBuilder();
-                var temp4 = new StringBuilder();
+                var nodePatterns = new StringBuilder();
 
                 var extensionCounter = 1;
-                foreach( string temp in node.Extensions )
+                foreach( string extension in node.Extensions )
                 {
-                    var formattedExtension = temp.ToLowerInvariant();
+                    var formattedExtension = extension.ToLowerInvariant();
                     // Display extensions are separated by commas with no trailing comma. For a
                     // node with two extensions, the display part is "*a,*b" while the pattern part
                     // is "*a;*b;".
                     var extensionSeperator = extensionCounter == node.Extensions.Count ? string.Empty : ",";
                     extensionCounter++;
                     nodeExtensionFilter.Append( "*" + formattedExtension + extensionSeperator );
-                    temp4.Append( "*" + formattedExtension + ";" );
+                    nodePatterns.Append( "*" + formattedExtension + ";" );
 
                     // The whole pattern is looked for, so an extension inside a longer one is kept.
-                    if( !temp3.ToString().Contains( "*" + formattedExtension + ";" ) )
+                    if( !allFormatsPatterns.ToString().Contains( "*" + formattedExtension + ";" ) )
                     {
-                        temp3.Append( "*" + formattedExtension + ";" );
+                        allFormatsPatterns.Append( "*" + formattedExtension + ";" );
                     }
                 }
 
                 // Each format adds "Name (display)|patterns|". The trailing pipe is trimmed once
                 // at the end.
-                temp2.Append( node.Format + " (" + nodeExtensionFilter + ")|" + temp4 + "|" );
+                formatFilters.Append( node.Format + " (" + nodeExtensionFilter + ")|" + nodePatterns + "|" );
             }
 
             // The combined "all formats" entry comes first, so filter index 1 selects every
             // supported extension.
             filter.Append( Message.Format( "All External Model Formats" ) );
             filter.Append( "|" );
-            filter.Append( temp3 );
+            filter.Append( allFormatsPatterns );
             filter.Append( "|" );
-            filter.Append( temp2.ToString().Trim( '|' ) );
+            filter.Append( formatFilters.ToString().Trim( '|' ) );
 
             return filter.ToString();
         }
