@@ -43,9 +43,9 @@ namespace Melmedex.ExternalLoad.GUI.Helpers
 
             foreach (DataReference entityReference in references)
             {
-                T val = DataModelHelper.GetProperty<T>(CurrentContext.AsQueryContext, entityReference, property);
+                T value = DataModelHelper.GetProperty<T>(CurrentContext.AsQueryContext, entityReference, property);
 
-                allValues.Add(val);
+                allValues.Add(value);
 
                 // Reading stops at the second distinct value, because any more values would not
                 // change the result.
@@ -78,11 +78,11 @@ namespace Melmedex.ExternalLoad.GUI.Helpers
         internal static List<FormatType> GetFormatTypes(this IEnumerable<DataReference> references, ref bool valuesAreDifferent)
         {
             valuesAreDifferent = false;
-            List<FormatType> formTypeList = new List<FormatType>();
+            List<FormatType> formatTypeList = new List<FormatType>();
             int count = references.Count();
             if (count == 0)
             {
-                return formTypeList;
+                return formatTypeList;
             }
 
             HashSet<FormatType> allFormatTypes = new HashSet<FormatType>();
@@ -107,12 +107,12 @@ namespace Melmedex.ExternalLoad.GUI.Helpers
                 valuesAreDifferent = true;
             }
 
-            foreach (FormatType frmtType in allFormatTypes)
+            foreach (FormatType formatType in allFormatTypes)
             {
-                formTypeList.Add(frmtType);
+                formatTypeList.Add(formatType);
             }
 
-            return formTypeList;
+            return formatTypeList;
         }
 
         /// <summary>
