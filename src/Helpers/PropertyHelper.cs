@@ -24,7 +24,7 @@ namespace Melmedex.ExternalLoad.GUI.Helpers
         /// <typeparam name="T">Returns data type of the property</typeparam>
         /// <param name="references">Entity references</param>
         /// <param name="property">Property</param>
-        /// <param name="valuesAreDifferent">Dummy which show whether the value differs for the references</param>
+        /// <param name="valuesAreDifferent">Set to true when the value differs for the references, otherwise to false</param>
         internal static T GetPropertyValue<T>(this IEnumerable<DataReference> references, string property, ref bool valuesAreDifferent)
         {
             // The flag is reset first, so a value left from an earlier call is never reused.
@@ -73,7 +73,7 @@ namespace Melmedex.ExternalLoad.GUI.Helpers
         /// If the format type by all entity references are different, a list of different format types and true as the valuesAreDifferent are returned.
         /// </summary>
         /// <param name="references">External Load Data Reference</param>
-        /// <param name="valuesAreDifferent">Dummy variable to show whether the value differs for the references</param>
+        /// <param name="valuesAreDifferent">Set to true when the format type differs for the references, otherwise to false</param>
         /// <returns>List of FormatType </returns>
         internal static List<FormatType> GetFormatTypes(this IEnumerable<DataReference> references, ref bool valuesAreDifferent)
         {
