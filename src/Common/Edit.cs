@@ -31,10 +31,10 @@ namespace Melmedex.ExternalLoad.GUI.Common
         {
             // Hidden by default, so any early return leaves the item invisible.
             context.Visible = false;
-            bool excitationSetup = GuiFilters.IsExternalModelSetupSelected( context.View );
+            bool externalModelSetupSelected = GuiFilters.IsExternalModelSetupSelected( context.View );
             // Shown only when an external model setup is selected and the menu is being built for
             // the schematic view itself.
-            if ( ( excitationSetup && GuiFilters.IsSchematicView( context.View ) ) == false )
+            if ( ( externalModelSetupSelected && GuiFilters.IsSchematicView( context.View ) ) == false )
             {
                 return;
             }

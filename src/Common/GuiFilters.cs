@@ -143,12 +143,12 @@ namespace Melmedex.ExternalLoad.GUI.Common
             UISelection<ModelTreeTag> selection = context.View.GetSelection<ModelTreeTag>();
             if( selection != null )
             {
-                var item = selection.Items;
-                if( item.Count > 0 )
+                var items = selection.Items;
+                if( items.Count > 0 )
                 {
                     // A null tag or a tag without file data disables the item but keeps it
                     // visible. Only an all-valid, non-empty selection enables it.
-                    var results = item.Where( tag => tag == null || tag.FileData == null );
+                    var results = items.Where( tag => tag == null || tag.FileData == null );
 
                         if( results.Any() )
                     {

@@ -169,14 +169,14 @@ namespace Melmedex.ExternalLoad.GUI.Common
             string name = DataModelHelper.GetProperty<string>( CurrentContext.AsQueryContext, systemReference,
                 "DisplayText" );
 
-            List<Coordinate> coordinate;
+            List<Coordinate> coordinates;
             // Puts the schematic column label in front of the system display text, such as "B:"
             // plus the name. With no coordinate, only the display text is used.
-            if( projectSchematicView.CoordinateMap.TryGetValue( systemReference, out coordinate )
-                && coordinate.Count > 0 )
+            if( projectSchematicView.CoordinateMap.TryGetValue( systemReference, out coordinates )
+                && coordinates.Count > 0 )
             {
                 // Only the first coordinate is used when the system has more than one.
-                String columnLabel = IDManager.GetAlphabeticLabelFromIndex( coordinate[ 0 ].Column );
+                String columnLabel = IDManager.GetAlphabeticLabelFromIndex( coordinates[ 0 ].Column );
                 name = string.Format( CultureInfo.InvariantCulture, "{0}:{1}", columnLabel, name );
             }
 
