@@ -123,8 +123,8 @@ namespace Melmedex.ExternalLoad.GUI
             foreach (var dependsOnProperty in property.DependsOnProperty)
             {
                 var propertyName = dependsOnProperty.Key;
-                var propertyToReference = dependsOnProperty.Value;
-                var troubles = 0;
+                var expectedValue = dependsOnProperty.Value;
+                var difference = 0;
                 // Names not listed below fall to default and count as matching. A new dependency
                 // name must be added to the matching type group, or it is never checked.
                 switch (propertyName)
@@ -141,7 +141,7 @@ namespace Melmedex.ExternalLoad.GUI
                         // These names are compared as strings, ignoring case. A cast fails if the
                         // stored value is not a string.
                         string stringValue = (string)GetPropertyValue(propertyName);
-                        troubles = string.Compare(stringValue, (string)propertyToReference, StringComparison.OrdinalIgnoreCase);
+                        difference = string.Compare(stringValue, (string)expectedValue, StringComparison.OrdinalIgnoreCase);
                         break;
                     case "StartImportAtLine":
                     case "AxdtFaceDataSection":
@@ -149,8 +149,8 @@ namespace Melmedex.ExternalLoad.GUI
                         // Unboxing needs the exact boxed type, so a stored long or a boxed enum
                         // throws here instead of comparing.
                         int intValue = (int)GetPropertyValue(propertyName);
-                        if (intValue != (int)propertyToReference)
-                            troubles = 1;
+                        if (intValue != (int)expectedValue)
+                            difference = 1;
                         break;
                     case "OriginX":
                     case "OriginY":
@@ -161,33 +161,33 @@ namespace Melmedex.ExternalLoad.GUI
                         double doubleValue = (double)GetPropertyValue(propertyName);
                         // Uses exact double equality, so a value of 0.1 computed as
                         // 0.30000000000000004 - 0.2 counts as a mismatch.
-                        if (doubleValue != (double)propertyToReference)
-                            troubles = 1;
+                        if (doubleValue != (double)expectedValue)
+                            difference = 1;
                         break;
                     case "Dimensions":
                         DimensionsType dimensionsType = (DimensionsType)GetPropertyValue(propertyName);
-                        if (dimensionsType != (DimensionsType)propertyToReference)
-                            troubles = 1;
+                        if (dimensionsType != (DimensionsType)expectedValue)
+                            difference = 1;
                         break;
                     case "FormatType":
                         FormatType formatType = (FormatType)GetPropertyValue(propertyName);
-                        if (formatType != (FormatType)propertyToReference)
-                            troubles = 1;
+                        if (formatType != (FormatType)expectedValue)
+                            difference = 1;
                         break;
                     case "DelimiterType":
                         DelimiterType delimiterType = (DelimiterType)GetPropertyValue(propertyName);
-                        if (delimiterType != (DelimiterType)propertyToReference)
-                            troubles = 1;
+                        if (delimiterType != (DelimiterType)expectedValue)
+                            difference = 1;
                         break;
                     case "CoordinateSystemType":
                         CoordinateSystemType coordinateSystemType = (CoordinateSystemType)GetPropertyValue(propertyName);
-                        if (coordinateSystemType != (CoordinateSystemType)propertyToReference)
-                            troubles = 1;
+                        if (coordinateSystemType != (CoordinateSystemType)expectedValue)
+                            difference = 1;
                         break;
                     default:
                         break;
                 }
-                if (troubles != 0)
+                if (difference != 0)
                 {
                     result = 1;
                     break;
