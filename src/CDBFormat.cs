@@ -14,8 +14,8 @@ namespace Melmedex.ExternalLoad.GUI
     {
         #region constructer
 
-        public CDBFormat(object fileDataProperty, bool master, bool masterSelected)
-            : base(fileDataProperty, master, masterSelected)
+        public CDBFormat(object fileDataProperty, bool hasMaster, bool masterSelected)
+            : base(fileDataProperty, hasMaster, masterSelected)
         { }
 
         #endregion

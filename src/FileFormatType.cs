@@ -26,13 +26,13 @@ namespace Melmedex.ExternalLoad.GUI
         protected FileFormatType() { }
 
         /// <summary>
-        /// master tells whether the import has a master file; masterSelected tells whether this
+        /// hasMaster tells whether the import has a master file; masterSelected tells whether this
         /// file is that master.
         /// </summary>
-        protected FileFormatType(object fileDataProperty, bool master, bool masterSelected)
+        protected FileFormatType(object fileDataProperty, bool hasMaster, bool masterSelected)
         {
             this.fileDataProperty = fileDataProperty;
-            hasMaster = master;
+            this.hasMaster = hasMaster;
             this.masterSelected = masterSelected;
         }
 

@@ -18,8 +18,8 @@ namespace Melmedex.ExternalLoad.GUI
     {
         #region constructer
 
-        public UserDefinedFormat(object fileDataProperty, bool master, bool masterSelected) 
-            :base(fileDataProperty, master, masterSelected)
+        public UserDefinedFormat(object fileDataProperty, bool hasMaster, bool masterSelected) 
+            :base(fileDataProperty, hasMaster, masterSelected)
         { }
 
         #endregion
