@@ -21,14 +21,10 @@ namespace Melmedex.ExternalLoad.GUI.DynamicGuiOperations
 
         #region Constructor
 
-        /// <summary>
-        /// The unitType argument is stored as the data type, so callers pass the type name here,
-        /// not a unit.
-        /// </summary>
-        public SetDataTypeOperation(List<DataSpecificationModel.RowHelper> selectedItems, string unitType)
+        public SetDataTypeOperation(List<DataSpecificationModel.RowHelper> selectedItems, string dataType)
         {
             this.selectedItems = selectedItems;
-            dataType = unitType;
+            this.dataType = dataType;
         }
 
         public override void Invoke(GuiOperationContext context)
