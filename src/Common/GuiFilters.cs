@@ -131,8 +131,7 @@ namespace Melmedex.ExternalLoad.GUI.Common
                 return null;
             }
 
-            var data = ListOperations.First( externalData );
-            return data;
+            return ListOperations.First( externalData );
         }
         #endregion
 
@@ -180,8 +179,7 @@ namespace Melmedex.ExternalLoad.GUI.Common
             DataContainerReference container = GetExternalModelDataContainer( view );
             // The container may be null here when the schematic selection is not an external model
             // setup.
-            DataReference data = GetExternalModelDataReference( context.CommandContext, container );
-            return data;
+            return GetExternalModelDataReference( context.CommandContext, container );
         }
 
         internal static DataReference GetExternalLoadData( GuiOperationContext context )
@@ -193,8 +191,7 @@ namespace Melmedex.ExternalLoad.GUI.Common
             }
 
             DataContainerReference container = GetExternalLoadDataContainer( view );
-            DataReference data = GetExternalLoadDataReference( context.CommandContext, container );
-            return data;
+            return GetExternalLoadDataReference( context.CommandContext, container );
         }
 
     }
