@@ -14,7 +14,7 @@ namespace Melmedex.ExternalLoad.GUI
        "Scan for File Changes",
        ImageName = "external_load",
        AllowNestedOperations = true)]
-    [ContextMenuEntry(Priority = 1.1f, IsDefault = false)]
+    [ContextMenuEntry(Priority = Common.ContextMenuItems.ScanForFileChanges, IsDefault = false)]
     [Visibility((AttributeOptions)21)]
     public class ScanForFileChanges : IGuiOperation, IGuiOperationContainer
     {

@@ -12,7 +12,7 @@ namespace Melmedex.ExternalLoad.GUI.Common
     /// </summary>
     [VisibilityAttribute( AttributeOptions.InGuiMenu | AttributeOptions.InContextMenu )]
     [GuiOperation( "Edit...", ImageName = "setup", AllowNestedOperations = true )]
-    [ContextMenuEntry( Priority = 1.0f, IsDefault = true )]
+    [ContextMenuEntry( Priority = ContextMenuItems.Edit, IsDefault = true )]
     public class Edit : EditBase, IGuiOperation, IGuiOperationContainer
     {
         public void Invoke( GuiOperationContext context )
