@@ -235,9 +235,9 @@ namespace Melmedex.UI.Views
                 throw new InvalidOperationException($"The cell {row}:{col} of {Name} is read-only");
             if (cell.Spec is OptionSpec options && options.OptionLabels != null && !options.Options.Contains(value))
             {
-                int label = Array.IndexOf(options.OptionLabels, value);
-                if (label >= 0)
-                    value = options.Options[label];
+                int labelIndex = Array.IndexOf(options.OptionLabels, value);
+                if (labelIndex >= 0)
+                    value = options.Options[labelIndex];
             }
             try
             {
