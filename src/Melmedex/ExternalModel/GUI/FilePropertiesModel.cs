@@ -1483,8 +1483,8 @@ namespace Melmedex.ExternalModel.GUI
                     break;
                 case (int)FilePropertiesColumn.ValueColumn:
                     bool isDifferent = false;
-                    bool isprocessMesh200FromCdb = PropertyHelper.GetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessMesh200FromCdb", ref isDifferent);
-                    info = new TableCellInfo(isprocessMesh200FromCdb, false, 1, 1);
+                    bool isProcessMesh200FromCdb = PropertyHelper.GetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessMesh200FromCdb", ref isDifferent);
+                    info = new TableCellInfo(isProcessMesh200FromCdb, false, 1, 1);
                     break;
                 case (int)FilePropertiesColumn.UnitColumn:
                     info = new TableCellInfo(string.Empty, true, 1, 1);
@@ -1516,9 +1516,9 @@ namespace Melmedex.ExternalModel.GUI
                 case (int)FilePropertiesColumn.ValueColumn:
                     bool isDifferent = false;
 
-                    bool isprocessModelData = PropertyHelper.GetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessModelData", ref isDifferent);
+                    bool isProcessModelData = PropertyHelper.GetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessModelData", ref isDifferent);
 
-                    info = new TableCellInfo(isprocessModelData, false, 1, 1);
+                    info = new TableCellInfo(isProcessModelData, false, 1, 1);
                     break;
                 case (int)FilePropertiesColumn.UnitColumn:
                     info = new TableCellInfo(string.Empty, true, 1, 1);
@@ -1614,13 +1614,13 @@ namespace Melmedex.ExternalModel.GUI
         {
             if (column.Index == (int)FilePropertiesColumn.ValueColumn)
             {
-                bool isprocessMesh200FromCdb;
-                if (!bool.TryParse(value, out isprocessMesh200FromCdb))
+                bool isProcessMesh200FromCdb;
+                if (!bool.TryParse(value, out isProcessMesh200FromCdb))
                 {
                     return false;
                 }
 
-                PropertyHelper.SetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessMesh200FromCdb", isprocessMesh200FromCdb);
+                PropertyHelper.SetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessMesh200FromCdb", isProcessMesh200FromCdb);
 
                 return true;
             }
@@ -1638,14 +1638,14 @@ namespace Melmedex.ExternalModel.GUI
         {
             if (column.Index == (int)FilePropertiesColumn.ValueColumn)
             {
-                bool isprocessModelData;
+                bool isProcessModelData;
 
-                if (!bool.TryParse(value, out isprocessModelData))
+                if (!bool.TryParse(value, out isProcessModelData))
                 {
                     return false;
                 }
 
-                PropertyHelper.SetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessModelData", isprocessModelData);
+                PropertyHelper.SetPropertyValue<bool>(this.listExternalLoadFileDataProperty, "ProcessModelData", isProcessModelData);
 
                 return true;
             }
@@ -1939,8 +1939,8 @@ namespace Melmedex.ExternalModel.GUI
             string unitSystemUnitForQuantityType = UnitsManager.GetQuantityUnitForUnitSystem(projectUnitSystemName, quantityType);
 
             // compare values
-            bool isProperyUnderDefined = false;
-            string fileDataPropertyValue = PropertyHelper.GetPropertyValue<string>(this.listExternalLoadFileDataProperty, unitProperty, ref isProperyUnderDefined);
+            bool isPropertyUnderDefined = false;
+            string fileDataPropertyValue = PropertyHelper.GetPropertyValue<string>(this.listExternalLoadFileDataProperty, unitProperty, ref isPropertyUnderDefined);
 
             // After this, the value written next by the caller is taken to be in the project unit,
             // matching what ConvertValueToCurrentUnit displays.
@@ -1959,12 +1959,12 @@ namespace Melmedex.ExternalModel.GUI
         /// <returns>The updated celltableinfo for the designated valueproperty</returns>
         private TableCellInfo ConvertValueToCurrentUnit(string valueProperty, string unitProperty, string quantityType)
         {
-            bool isProperyUnderDefined = false;
-            double originX = PropertyHelper.GetPropertyValue<double>(this.listExternalLoadFileDataProperty, valueProperty, ref isProperyUnderDefined);
+            bool isPropertyUnderDefined = false;
+            double originX = PropertyHelper.GetPropertyValue<double>(this.listExternalLoadFileDataProperty, valueProperty, ref isPropertyUnderDefined);
 
             TableCellInfo info;
             // A blank cell means the selected files hold different values for this property.
-            if (isProperyUnderDefined)
+            if (isPropertyUnderDefined)
             {
                 info = new TableCellInfo(string.Empty, false, 1, 1);
             }
@@ -1988,11 +1988,11 @@ namespace Melmedex.ExternalModel.GUI
                         string projectUnitSystemName = projectUnitSystem.UnitSystemName;
                         string unitSystemUnitForQuantityType = UnitsManager.GetQuantityUnitForUnitSystem(projectUnitSystemName, quantityType);
 
-                        string fileDataPropertyValue = PropertyHelper.GetPropertyValue<string>(this.listExternalLoadFileDataProperty, unitProperty, ref isProperyUnderDefined);
+                        string fileDataPropertyValue = PropertyHelper.GetPropertyValue<string>(this.listExternalLoadFileDataProperty, unitProperty, ref isPropertyUnderDefined);
 
                         // When the selected files hold different units, no single conversion
                         // applies, so the cell is left blank.
-                        if (isProperyUnderDefined)
+                        if (isPropertyUnderDefined)
                         {
                             originXText = string.Empty;
                         }
