@@ -468,11 +468,9 @@ namespace Melmedex.ExternalModel.GUI
             }
 
             var items = selection.Items;
-            // Despite its name, this flag is true only when every selected item is of the external
-            // model tag type.
-            var containsNonExternalModelTreeTagType = items.All(item => item.Type == "ExternalModelTreeTagType");
+            var allItemsAreExternalModelTreeTags = items.All(item => item.Type == "ExternalModelTreeTagType");
 
-            if (!containsNonExternalModelTreeTagType)
+            if (!allItemsAreExternalModelTreeTags)
             {
                 ((TableView)propertyView).TableModel.Label = Message.Format("No data");
                 this.NotifyObservers(ViewModelEvent.UPDATE);
@@ -1203,8 +1201,8 @@ namespace Melmedex.ExternalModel.GUI
                     break;
                 case (int)FilePropertiesColumn.ValueColumn:
                     bool isDifferent = false;
-                    int num = PropertyHelper.GetPropertyValue<int>(this.listExternalLoadFileDataProperty, "NumberOfCopies", ref isDifferent);
-                    info = new TableCellInfo(num, false, 1, 1);
+                    int numberOfCopies = PropertyHelper.GetPropertyValue<int>(this.listExternalLoadFileDataProperty, "NumberOfCopies", ref isDifferent);
+                    info = new TableCellInfo(numberOfCopies, false, 1, 1);
                     break;
                 case (int)FilePropertiesColumn.UnitColumn:
                     info = new TableCellInfo(string.Empty, true, 1, 1);
@@ -1351,7 +1349,7 @@ namespace Melmedex.ExternalModel.GUI
                     break;
                 case (int)FilePropertiesColumn.ValueColumn:
                     bool isDifferent = false;
-                    int num = PropertyHelper.GetPropertyValue<int>(this.listExternalLoadFileDataProperty, "NodeOffset", ref isDifferent);
+                    int nodeOffset = PropertyHelper.GetPropertyValue<int>(this.listExternalLoadFileDataProperty, "NodeOffset", ref isDifferent);
 
                     if (isDifferent)
                     {
@@ -1359,7 +1357,7 @@ namespace Melmedex.ExternalModel.GUI
                     }
                     else
                     {
-                        info = new TableCellInfo(num.ToString(CultureInfo.InvariantCulture), false, 1, 1);
+                        info = new TableCellInfo(nodeOffset.ToString(CultureInfo.InvariantCulture), false, 1, 1);
                     }
 
                     break;
@@ -1392,7 +1390,7 @@ namespace Melmedex.ExternalModel.GUI
                     break;
                 case (int)FilePropertiesColumn.ValueColumn:
                     bool isDifferent = false;
-                    int num = PropertyHelper.GetPropertyValue<int>(this.listExternalLoadFileDataProperty, "ElementOffset", ref isDifferent);
+                    int elementOffset = PropertyHelper.GetPropertyValue<int>(this.listExternalLoadFileDataProperty, "ElementOffset", ref isDifferent);
 
                     if (isDifferent)
                     {
@@ -1400,7 +1398,7 @@ namespace Melmedex.ExternalModel.GUI
                     }
                     else
                     {
-                        info = new TableCellInfo(num.ToString(CultureInfo.InvariantCulture), false, 1, 1);
+                        info = new TableCellInfo(elementOffset.ToString(CultureInfo.InvariantCulture), false, 1, 1);
                     }
 
                     break;
@@ -1552,8 +1550,8 @@ namespace Melmedex.ExternalModel.GUI
                     break;
                 case (int)FilePropertiesColumn.ValueColumn:
                     bool isDifferent = false;
-                    string nameOfProperty = PropertyHelper.GetPropertyValue<string>(this.listExternalLoadFileDataProperty, propertyName, ref isDifferent);
-                    info = new TableCellInfo(nameOfProperty, false, 1, 1);
+                    string componentKey = PropertyHelper.GetPropertyValue<string>(this.listExternalLoadFileDataProperty, propertyName, ref isDifferent);
+                    info = new TableCellInfo(componentKey, false, 1, 1);
                     break;
                 case (int)FilePropertiesColumn.UnitColumn:
                     info = new TableCellInfo(string.Empty, true, 1, 1);
@@ -1960,7 +1958,7 @@ namespace Melmedex.ExternalModel.GUI
         private TableCellInfo ConvertValueToCurrentUnit(string valueProperty, string unitProperty, string quantityType)
         {
             bool isPropertyUnderDefined = false;
-            double originX = PropertyHelper.GetPropertyValue<double>(this.listExternalLoadFileDataProperty, valueProperty, ref isPropertyUnderDefined);
+            double value = PropertyHelper.GetPropertyValue<double>(this.listExternalLoadFileDataProperty, valueProperty, ref isPropertyUnderDefined);
 
             TableCellInfo info;
             // A blank cell means the selected files hold different values for this property.
@@ -1970,7 +1968,7 @@ namespace Melmedex.ExternalModel.GUI
             }
             else
             {
-                string originXText = string.Empty;
+                string valueText = string.Empty;
 
                 // With project units on, the shown number is converted from the file's stored unit
                 // into the project unit. For example, a stored 0.5 in "m" shows as 500 when the
@@ -1994,21 +1992,21 @@ namespace Melmedex.ExternalModel.GUI
                         // applies, so the cell is left blank.
                         if (isPropertyUnderDefined)
                         {
-                            originXText = string.Empty;
+                            valueText = string.Empty;
                         }
                         else
                         {
-                            double exchangedValue = UnitsManager.ConvertUnit(originX, fileDataPropertyValue, unitSystemUnitForQuantityType);
-                            originXText = exchangedValue.ToString(CultureInfo.CurrentCulture);
+                            double convertedValue = UnitsManager.ConvertUnit(value, fileDataPropertyValue, unitSystemUnitForQuantityType);
+                            valueText = convertedValue.ToString(CultureInfo.CurrentCulture);
                         }
                     }
                 }
                 else
                 {
-                    originXText = originX.ToString(CultureInfo.CurrentCulture);
+                    valueText = value.ToString(CultureInfo.CurrentCulture);
                 }
 
-                info = new TableCellInfo(originXText, false, 1, 1);
+                info = new TableCellInfo(valueText, false, 1, 1);
             }
 
             return info;
@@ -2052,8 +2050,8 @@ namespace Melmedex.ExternalModel.GUI
                 {
                     // This assumes the label ends with the suffix exactly as CreateUnitSystemCell
                     // appends it, with a single leading space.
-                    var pureValue = value.Substring(0, value.Length - " (BETA)".Length);
-                    unitSystem = pureValue.MapFromUserFacingNameToInternalUnitSystemName();
+                    var valueWithoutBeta = value.Substring(0, value.Length - " (BETA)".Length);
+                    unitSystem = valueWithoutBeta.MapFromUserFacingNameToInternalUnitSystemName();
                 }
 
                 foreach (DataReference property in this.listExternalLoadFileDataProperty)
