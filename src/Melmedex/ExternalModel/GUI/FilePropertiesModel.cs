@@ -313,7 +313,7 @@ namespace Melmedex.ExternalModel.GUI
                     info = FillProcessModelData(column);
                     break;
                 case FilePropertyRow.ProcessMesh200FromCdb:
-                    info = this.ProcessMesh200FromCdb(column);
+                    info = this.FillProcessMesh200FromCdb(column);
                     break;
             }
 
@@ -1470,7 +1470,7 @@ namespace Melmedex.ExternalModel.GUI
         /// </summary>
         /// <param name="column">Column details.</param>
         /// <returns>The cell info as TableCellInfo.</returns>
-        private TableCellInfo ProcessMesh200FromCdb(Melmedex.Utilities.Table.Column column)
+        private TableCellInfo FillProcessMesh200FromCdb(Melmedex.Utilities.Table.Column column)
         {
             TableCellInfo info;
             switch (column.Index)
