@@ -795,8 +795,7 @@ namespace Melmedex.ExternalModel.GUI
             bool isPropertyUnderDefined = false;
             // When the selected files disagree, the result is whatever the helper returns for
             // mixed values.
-            var result = PropertyHelper.GetPropertyValue<bool>(this.listExternalLoadFileDataProperty, processComponentsPropertyName, ref isPropertyUnderDefined);
-            return result;
+            return PropertyHelper.GetPropertyValue<bool>(this.listExternalLoadFileDataProperty, processComponentsPropertyName, ref isPropertyUnderDefined);
         }
 
         /// <summary>
@@ -1560,8 +1559,7 @@ namespace Melmedex.ExternalModel.GUI
                     return null;
             }
 
-            string definitionGroupName = groupName;
-            info.Spec.Group = Message.Format(definitionGroupName);
+            info.Spec.Group = Message.Format(groupName);
 
             return info;
         }
@@ -1596,8 +1594,7 @@ namespace Melmedex.ExternalModel.GUI
                     return null;
             }
 
-            string definitionGroupName = groupName;
-            info.Spec.Group = Message.Format(definitionGroupName);
+            info.Spec.Group = Message.Format(groupName);
 
             return info;
         }
