@@ -243,7 +243,7 @@ namespace Melmedex.ExternalModel.GUI
             int rowCount = this.GetRowsCount();
             ValidateInputValuesForGetCellData(row, rowCount, column);
 
-            FilePropertyRow filePropertyRow = this.GetFilePropertyRows(row.Index);
+            FilePropertyRow filePropertyRow = this.GetFilePropertyRow(row.Index);
             TableCellInfo info = null;
             const string definitionGroupName = "Definition";
 
@@ -343,7 +343,7 @@ namespace Melmedex.ExternalModel.GUI
                 return false;
             }
 
-            FilePropertyRow filePropertyRow = this.GetFilePropertyRows(row.Index);
+            FilePropertyRow filePropertyRow = this.GetFilePropertyRow(row.Index);
 
             switch (filePropertyRow)
             {
@@ -906,11 +906,11 @@ namespace Melmedex.ExternalModel.GUI
         }
 
         /// <summary>
-        /// Loads list of file properties based on file types
+        /// Gives the file property shown at a row, from the list based on file types
         /// </summary>
         /// <param name="row">row number as int.</param>
-        /// <returns>List of file properties.</returns>
-        private FilePropertyRow GetFilePropertyRows(int row)
+        /// <returns>The file property of the row.</returns>
+        private FilePropertyRow GetFilePropertyRow(int row)
         {
             var list = this.GetFilePropertyRows();
 
